@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.UI;
+using AW.GFX;
+
+namespace ADV.Stage
+{
+/// <summary>
+/// Has no behaviour of its own; it uses only the base transition.
+/// </summary>
+public class CrossBlurStageTransition : StageTransition
+{
+}
+}
