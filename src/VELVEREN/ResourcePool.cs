@@ -63,7 +63,7 @@ public class ResourcePool {
 		}
 		if (instantiate) {
 			// Instantiate returns a copy, so the stored object stays unmodified for later lookups.
-			obj = UnityEngine.Object.Instantiate (obj);
+			obj = global::UnityEngine.Object.Instantiate (obj);
 		}
 		return obj;
 	}
@@ -71,7 +71,7 @@ public class ResourcePool {
 	/// <summary>
 	/// キーからオブジェクトを返す。キーがnull、オブジェクトが存在しない、オブジェクトの型がTのサブクラスでない場合はnullを返す。
 	/// </summary>
-	public T ObjectWithKey<T>(string key, bool instantiate) where T : UnityEngine.Object
+	public T ObjectWithKey<T>(string key, bool instantiate) where T : global::UnityEngine.Object
 	{
 		return ObjectWithKey(key, typeof(T), instantiate) as T;
 	}

@@ -104,7 +104,7 @@ namespace VELVEREN.Data
 			if (ListTool.GetAt(_value, index) == null)
 			{
 				int count = _value.Count;
-				UnityEngine.Debug.LogErrorFormat(
+				global::UnityEngine.Debug.LogErrorFormat(
 					"インデックス{0}は不当{1}",
 					index,
 					(count > 0) ? string.Format("(0〜{0})", count - 1) : ""

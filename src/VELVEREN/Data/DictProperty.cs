@@ -79,7 +79,7 @@ namespace VELVEREN.Data
 			Property property = DictionaryTool.GetWithKey(_value, key);
 			if (property == null)
 			{
-				UnityEngine.Debug.LogErrorFormat(
+				global::UnityEngine.Debug.LogErrorFormat(
 					"キー{0}は不当",
 					key
 				);

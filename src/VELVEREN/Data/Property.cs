@@ -114,7 +114,7 @@ namespace VELVEREN.Data
 		{
 			if (_verbose)
 			{
-				UnityEngine.Debug.LogErrorFormat(
+				global::UnityEngine.Debug.LogErrorFormat(
 					"{0}用のメソッド/プロパティを、{1}で使用した",
 					validType,
 					type
@@ -373,7 +373,7 @@ namespace VELVEREN.Data
 			{
 				if (_verbose)
 				{
-					UnityEngine.Debug.LogErrorFormat(
+					global::UnityEngine.Debug.LogErrorFormat(
 						"Array/Dict用のメソッド/プロパティを、{0}で使用した",
 						type
 					);

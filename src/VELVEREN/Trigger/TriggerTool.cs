@@ -33,7 +33,7 @@ namespace VELVEREN.Trigger {
 		/// </summary>
 		/// <returns><c>true</c>, if if needed was hit triggered, <c>false</c> otherwise.</returns>
 		/// <param name="trigger">Trigger.</param>
-		public static bool HitTriggerIfNeeded(ITrigger trigger){
+		public static bool HitTriggerIfNeeded(this ITrigger trigger){
 			// A null trigger gives false, so HitTrigger is never called on null.
 			bool hit = CheckHitTrigger(trigger);
 			if(hit){

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 
 namespace VELVEREN.Data.CSV
 {
+	using System = global::System;
+
 	//============================================================
 	//	CSVシリアライザ
 	//============================================================

@@ -3,7 +3,7 @@ namespace VELVEREN.Data.Pref {
 using global::System;
 using global::System.Collections.Generic;
 
-using UnityEngine;
+using global::UnityEngine;
 
 using VELVEREN.System;
 using VELVEREN.System.Collections.Generic;

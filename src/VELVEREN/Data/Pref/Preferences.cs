@@ -1,5 +1,8 @@
 namespace VELVEREN.Data.Pref
 {
+	using System = global::System;
+	using UnityEngine = global::UnityEngine;
+
 	//============================================================
 	//	Preferences
 	//============================================================

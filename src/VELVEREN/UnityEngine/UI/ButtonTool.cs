@@ -12,7 +12,7 @@ namespace VELVEREN.UnityEngine.UI {
 		/// ボタン表示文字を設定する
 		/// </summary>
 		/// <param name="button">Button.</param><param name="text">Text.</param>
-		public static void SetButtonText(global::UnityEngine.UI.Button button, string text){
+		public static void SetButtonText(this global::UnityEngine.UI.Button button, string text){
 			if(button == null){
 				return;
 			}
