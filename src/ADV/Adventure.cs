@@ -5,7 +5,6 @@ using System.IO;
 using System.Threading;
 using VELVEREN.Controller;
 using VELVEREN.Data.Pref;
-using AW.Media;
 using VELVEREN.System;
 using ADV.Anim;
 using ADV.Chr;

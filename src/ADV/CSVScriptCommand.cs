@@ -400,6 +400,7 @@ public static void AddColumnCountError(CSVScript.BuildInfo buildInfo)
 /// </summary>
 [System.Flags]
 public enum GetTimeCommand : byte {
+	Normal = 0x00,
 	EnableZero = 0x01,
 	EnableMinus = 0x02,
 }

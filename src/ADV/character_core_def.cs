@@ -3,15 +3,9 @@ using UnityEngine.UI;
 using ADV;
 using ADV.Anim;
 using ADV.Controller;
-using ADV.Elem;
-using ADV.Globals;
-using ADV.Loader;
 using ADV.Resource;
 using ADV.Stage;
-using AW.Game.Screen;
 using VELVEREN.System;
-using AW.Tags;
-using AW.Vari;
 
 namespace ADV
 {

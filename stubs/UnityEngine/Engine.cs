@@ -247,14 +247,15 @@ namespace UnityEngine
 				}
 			}
 
+			/// <summary>Runs the posts queued before this frame's turn; later ones wait for the next frame.</summary>
 			public void RunPosts()
 			{
-				while (true) {
-					KeyValuePair<SendOrPostCallback, object> post;
-					lock (m_Posts) {
-						if (m_Posts.Count == 0) return;
-						post = m_Posts.Dequeue();
-					}
+				KeyValuePair<SendOrPostCallback, object>[] posts;
+				lock (m_Posts) {
+					posts = m_Posts.ToArray();
+					m_Posts.Clear();
+				}
+				foreach (var post in posts) {
 					try {
 						post.Key(post.Value);
 					} catch (Exception e) {

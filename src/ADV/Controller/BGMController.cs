@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 
-using AW.Resource;
 
 namespace ADV.Controller {
 

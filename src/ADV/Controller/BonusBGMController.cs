@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using VELVEREN.System;
 using VELVEREN.System.Collections.Generic;
 using VELVEREN.UnityEngine;
-using AW.Resource;
 using VELVEREN.Controller;
 using ADV.Data;
 using ADV.View;

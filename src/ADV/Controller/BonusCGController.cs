@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using VELVEREN.System.Collections.Generic;
 using VELVEREN.UnityEngine;
 using VELVEREN.UnityEngine.UI;
-using AW.Resource;
 using VELVEREN.Controller;
 using ADV.Data;
 using ADV.Resource;

@@ -5,7 +5,6 @@ using System;
 using VELVEREN.System.Collections.Generic;
 using VELVEREN.UnityEngine;
 using VELVEREN.UnityEngine.UI;
-using AW.Resource;
 using VELVEREN.Controller;
 
 

@@ -368,8 +368,7 @@ namespace ADV.Controller {
           }
           case CSVScript.CommandID.Mono:
           case CSVScript.CommandID.Talk:
-          case CSVScript.CommandID.AddText:
-          case CSVScript.CommandID.AddTalk:
+          case CSVScript.CommandID.Text:
             break;
           default:
             continue;

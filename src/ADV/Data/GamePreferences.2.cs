@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using VELVEREN.System;
 using VELVEREN.Display;
 using VELVEREN.Data;
-using AW.Sound;
 
 namespace ADV.Data
 {

@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using System.Collections.Generic;
 using VELVEREN.Display;
-using AW.Helper;
 using ADV.Script;
 
 namespace ADV.Develop {

@@ -5,6 +5,8 @@ using ADV.Chr;
 using ADV.Resource;
 using ADV.Script;
 using ADV.Stage;
+using TextType = ADV.Script.Script.TextType;
+using SEStyle = ADV.Script.Script.SEStyle;
 
 namespace ADV.Script {
 	/// <summary>

@@ -381,7 +381,7 @@ namespace ADV.Script {
 				UnityEngine.Debug.LogErrorFormat( "saveDataのシーンキー {0} は、スクリプト {1} を参照していない", saveData.sceneKey, scriptName );
 				return;
 			}
-			if( saveData.mode != ADV.Data.SaveData.Mode.Story ) { return; }
+			if( saveData.mode != ADV.Data.SaveData.Mode.Normal ) { return; }
 			
 			int scriptIndex = _script.IndexWithIndexLabel( indexLabel );
 			if( scriptIndex < 0 ) {

@@ -125,7 +125,7 @@ public class CSVSerialScriptExecuter : CSVScriptExecuter {
         _adv.overlay.StartLoading("loading");
         // Autosave runs before the script switch starts.
         _adv.ExecuteAutoSaveIfNeeded();
-        _adv.ScriptGoToFromScript(jumpLabel);
+        _adv.ScriptGoToFromScript(jumpLabel, null, null);
         return false;
     }
 
@@ -144,7 +144,7 @@ public class CSVSerialScriptExecuter : CSVScriptExecuter {
         // Resets the saved text so a save at this point doesn't show a line from a previous
         // script.
         sv.sceneKey = _scriptLabel = command.dataLabel;
-        sv.SetText(null);
+        sv.SetText(null, null);
         return true;
     }
 

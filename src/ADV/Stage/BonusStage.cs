@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using VELVEREN;
 using VELVEREN.System;
-using VELVEREN.System.NumericTool;
 using VELVEREN.UnityEngine.UI;
 
 using UnityEngine;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using AW.GFX;
 
 namespace ADV.Stage
 {

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 
 using VELVEREN;
 using VELVEREN.Data.Pref;
-using VELVEREN.System.StringTool;
 using VELVEREN.Controller;
 
 using UnityEngine;

@@ -5,12 +5,8 @@ using AW.Extension;
 
 using ADV.Data;
 using ADV.Controller;
-using ADV.UI;
 using ADV.View;
-using ADV.Status;
-using ADV.Audio;
 using ADV.Resource;
-using ADV.Serialize;
 
 namespace ADV.Stage
 {
@@ -290,7 +286,7 @@ namespace ADV.Stage
 					asyncExec.AddExecutionOnMainThread ((object dummy0) => {
 						overlay.StopLoading ();
 						adv.StartSaveFailedAlert ();
-					});
+					}, null);
 					return;
 				}
 				asyncExec.AddExecutionOnMainThread ((object dummy1) => {
@@ -324,9 +320,9 @@ namespace ADV.Stage
 
 					ReflectSaveInfoViewAt (saveInfoIndex);
 					SetFunctionButtonsEnabled (_saveInfoListView.selectedInfoViewIndex);
-				});
+				}, null);
 
-			});
+			}, null);
 		}
 
 		private void DeleteButtonPushed ()
@@ -420,8 +416,8 @@ namespace ADV.Stage
 					{
 						adv.StartSaveFailedAlert ();
 					}
-				});
-			});
+				}, null);
+			}, null);
 		}
 
 		private void SetFunctionButtonsEnabled (int dataIndex)

@@ -1,4 +1,3 @@
-using ADV.Audio;
 using ADV.Controller;
 using ADV.Data;
 using ADV.Resource;

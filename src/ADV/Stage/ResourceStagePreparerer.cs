@@ -1,4 +1,3 @@
-using ADV.Audio;
 using ADV.Resource;
 namespace ADV.Stage
 {

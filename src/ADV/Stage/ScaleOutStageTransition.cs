@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using AW.GFX;
 using VELVEREN.Anim;
 
 namespace ADV.Stage

@@ -13,9 +13,7 @@ using AW.Extension;
 using ADV.Anim;
 using ADV.Chr;
 using ADV.Data;
-using ADV.Effect;
 using ADV.Resource;
-using ADV.Extension;
 namespace ADV.Stage
 {
 	/// <summary>

@@ -1,7 +1,6 @@
 namespace ADV.Stage {
 using UnityEngine;
 
-using ADV.Stage.StageParts;
 using ADV.Anim;
 
 /// <summary>
@@ -54,7 +53,6 @@ public class StageZoomAnimater : StageAnimater
 	{
 		float prg = VELVEREN.Anim.BuiltinCurve.EaseInEaseOut(progress);
 		
-		SceneMainStage mst = Adventure.adventure.mainStageController;
 		SceneStage st = this.stage;
 
 		st.SetStagePosition(new Vector2(_length.x * prg, _length.y * prg) + _startPos);

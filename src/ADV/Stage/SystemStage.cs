@@ -146,7 +146,7 @@ public class SystemStage : ExternalStageChangeButtonsStage
 	private void ResetPreferencesButtonPushed()
 	{
 		if (Settings.settings.gamePreferences.isApproveInitialize) {
-			var alert = Controller.AlertTool.CreateCancellableAlertController(transform, null, "resetPreferenceMessage", "cancel", "resetPreferenceButton");
+			var alert = Controller.AlertTool.CreateCancellableAlertController(transform, null, "resetPreferenceMessage", "cancel", "resetPreferenceButton", null, false);
 			// Index 0 is cancel; returning false in both branches lets the alert close.
 			alert.buttonPushed = (VELVEREN.Controller.AlertController alrtCtrl, int index) => {
 				if (index == 0) {
@@ -231,7 +231,7 @@ public class SystemStage : ExternalStageChangeButtonsStage
 							_sampleText.FinishAnimation();
 
 						} else {
-							Data.GamePreferencesTool.ReflectTextSpeed(_sampleText);
+							Data.GamePreferencesTool.ReflectTextSpeed(_sampleText, false);
 						}
 						break;
 					case "IsAutomodeTextDisplayImmediately":

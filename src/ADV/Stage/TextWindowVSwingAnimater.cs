@@ -1,7 +1,6 @@
 namespace ADV.Stage {
 using UnityEngine;
 
-using ADV.Stage.StageParts;
 using ADV.Anim;
 
 public class TextWindowVSwingAnimaterManager : StageAnimaterManager
@@ -14,8 +13,8 @@ public class TextWindowVSwingAnimaterManager : StageAnimaterManager
 	{ 
 		return new ADV.Anim.BasicAnimationParams(
 			width:		2.0f, 
-			duration:	0.15f, 
-			repeat:		3.0f
+			time:		0.15f, 
+			count:		3.0f
 		); 
 	}
 }

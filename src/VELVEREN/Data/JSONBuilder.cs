@@ -247,7 +247,7 @@ namespace VELVEREN.Data {
         }
 
         private Action GetBoolAdder(bool value) {
-            return value ? this.AddTrueValue : this.AddFalseValue;
+            return value ? (Action)this.AddTrueValue : this.AddFalseValue;
         }
 
         public bool AddBoolValue(bool value) {
