@@ -6,7 +6,6 @@ using ADV.Resource;
 using ADV.Script;
 using UnityEngine;
 using Xunit;
-using ID = ADV.Script.CSVScript.CommandID;
 
 public class AdvTests
 {
@@ -15,6 +14,7 @@ public class AdvTests
     {
         var text = new GameObject().AddComponent<UnityEngine.UI.Text>();
         text.fontSize = 20;
+        text.rectTransform.anchorMin = text.rectTransform.anchorMax = Vector2.zero;
         text.rectTransform.sizeDelta = new Vector2(200, 40);
         var info = new JPNTextHypenatorInfo();
         info.text = text;
@@ -86,10 +86,11 @@ public class AdvTests
             "g2,goto,*"), new Getter(), null, null);
 
         Assert.NotNull(script);
-        Assert.Equal(new[] { ID.Script, ID.BGM, ID.StageInit, ID.BG, ID.Chr, ID.ChrPat, ID.ChrPos, ID.StageChange,
-            ID.EventBG, ID.ChrAnim, ID.ChrMode, ID.StageAnim, ID.AnimWait, ID.Name, ID.Talk, ID.Text, ID.Mono,
-            ID.Choice, ID.Switch, ID.Label, ID.SE, ID.Wait, ID.ChrDelete, ID.GoTo, ID.Label, ID.GoTo },
-            script.Cast<CSVScriptCommand>().Select(c => c.commandID));
+        // Each row gives the command it names (compared by name: chr_delete carries the id Chr, shared/slips.md S2).
+        Assert.Equal(new[] { "script", "bgm", "stage_init", "bg", "chr", "chr_pat", "chr_pos", "stage_change", "evbg",
+            "chr_anim", "chr_mode", "stage_anim", "anim_wait", "name", "talk", "text", "mono", "choice", "switch", "label",
+            "se", "wait", "chr_delete", "goto", "label", "goto" },
+            script.Cast<CSVScriptCommand>().Select(c => c.commandInfo.name).ToArray());
         Assert.Equal("s1", script.scriptName);
         Assert.Equal(3f, script.CommandAt(1).time);
         Assert.Equal("mio_smile", script.CommandAt(5).resourceLabel);
