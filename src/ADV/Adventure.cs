@@ -1271,10 +1271,8 @@ namespace ADV
                 _autoSaveInfoList = saveInfoList;
             });
 
-            // Waits only until at least one of the two save-info lists has arrived; with "&&" the
-            // loop ends as soon as either callback has run, so the other list can still be null
-            // when setup continues and the component is enabled.
-            while (_quickSaveInfoList == null && _autoSaveInfoList == null) {
+            // Waits until both save-info lists have arrived.
+            while (_quickSaveInfoList == null || _autoSaveInfoList == null) {
                 yield return null;
             }
             SceneStage.Init(_sceneStage);

@@ -19,10 +19,16 @@ namespace UnityEngine
 		static readonly Dictionary<string, Object> s_Registered = new Dictionary<string, Object>();
 
 		/// <summary>Only the stand-in has this: the start hands it the prefabs it built in code, under their
-		/// Resources path. A registered asset is found before any file.</summary>
+		/// Resources path. A registered asset is found before any file. A GameObject becomes an asset, out of the
+		/// scene: it gets no messages and is only ever cloned.</summary>
 		public static void Register(string path, Object asset)
 		{
 			s_Registered[path] = asset;
+			var go = asset as GameObject;
+			if (go != null) {
+				go.m_Asset = true;
+				Engine.RefreshTree(go);
+			}
 		}
 
 		internal static bool IsRegistered(Object asset)

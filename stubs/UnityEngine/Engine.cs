@@ -29,7 +29,7 @@ namespace UnityEngine
 		/// <summary>Every live root GameObject, in creation order (the host prints the screen from them).</summary>
 		public static GameObject[] roots
 		{
-			get { return GameObject.s_All.FindAll(g => g.transform.parent == null).ToArray(); }
+			get { return GameObject.s_All.FindAll(g => g.transform.parent == null && !g.m_Asset).ToArray(); }
 		}
 
 		/// <summary>Runs one frame.</summary>

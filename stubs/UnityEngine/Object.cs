@@ -93,6 +93,7 @@ namespace UnityEngine
 		internal readonly List<Component> m_Components = new List<Component>();
 		readonly RectTransform m_Transform;
 		bool m_Active = true;
+		internal bool m_Asset;
 
 		public GameObject() : this("New Game Object") { }
 
@@ -112,7 +113,7 @@ namespace UnityEngine
 
 		public bool activeInHierarchy
 		{
-			get { return m_Active && !m_Destroyed && (m_Transform.parent == null || m_Transform.parent.gameObject.activeInHierarchy); }
+			get { return m_Active && !m_Destroyed && !m_Asset && (m_Transform.parent == null || m_Transform.parent.gameObject.activeInHierarchy); }
 		}
 
 		internal void SetActiveSilently(bool value) { m_Active = value; }

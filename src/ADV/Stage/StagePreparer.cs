@@ -139,8 +139,8 @@ namespace ADV.Stage
 					var go = ((ResourceRequest)op).asset as GameObject;
 					if(go != null)
 					{
-						// The returned stage is on the loaded asset itself, not an instance of it.
-						stage = go.GetComponent<Stage>();
+						// The returned stage is on an instance of the loaded asset.
+						stage = Object.Instantiate(go).GetComponent<Stage>();
 					}
 				}
 				break;

@@ -1,0 +1,69 @@
+using ADV;
+using ADV.Data;
+using ADV.Resource;
+using ADV.Stage;
+
+namespace MyGame
+{
+    /// <summary>
+    /// This game's settings: its first scene, its resources, stages, init data and preferences.
+    /// </summary>
+    public class MySettings : Settings
+    {
+        private MyResourceController _resourcePreparer;
+
+        public override string initialSceneKey { get { return "s01"; } }
+
+        public override IResourcePreparer resourcePreparer
+        {
+            get
+            {
+                if (_resourcePreparer == null)
+                {
+                    _resourcePreparer = new MyResourceController(isDebug);
+                }
+                return _resourcePreparer;
+            }
+        }
+
+        /// <summary>
+        /// Each menu stage is a prefab that the start handed to Resources under "Stages/".
+        /// </summary>
+        public override StagePreparer CreateStagePreparer(string id)
+        {
+            switch (id)
+            {
+                case "title":
+                case "save":
+                case "load":
+                case "system":
+                case "bonus":
+                    return ResourceStagePreparerer.Create(id, "Stages/" + id);
+                default:
+                    return null;
+            }
+        }
+
+        /// <summary>
+        /// The save-info scheme takes its chunk ids from Settings; SaveData.Create needs it.
+        /// </summary>
+        protected override void FirstInit()
+        {
+            base.FirstInit();
+            if (SaveInfoScheme.currentSaveInfoScheme == null)
+            {
+                SaveInfoScheme.currentSaveInfoScheme = SaveInfoScheme.Create(1, SaveInfoScheme.Flags.TitleEnabled | SaveInfoScheme.Flags.CaptionEnabled | SaveInfoScheme.Flags.DateTimeEnabled | SaveInfoScheme.Flags.LockEnabled | SaveInfoScheme.Flags.ThumbnailEnabled | SaveInfoScheme.Flags.QuicksaveEnabled, CHUNK_ID_SAVE_INFO, CHUNK_ID_SAVE_INFO_THUMBNAIL, 6, 6, 160, 90);
+            }
+        }
+
+        protected override InitData CreateInitData()
+        {
+            return new MyInitData();
+        }
+
+        protected override GamePreferences CreateGamePreferences()
+        {
+            return new MyGamePreferences(CHUNK_ID_PREFERENCES);
+        }
+    }
+}
