@@ -179,13 +179,13 @@ namespace UnityEngine
 			return list.ToArray();
 		}
 
-		/// <summary>Depth first, this object first; inactive children are passed over, as the engine does.</summary>
+		/// <summary>Depth first, this object first; inactive children are passed over.</summary>
 		public T GetComponentInChildren<T>()
 		{
-			if (!m_GameObject.activeInHierarchy) return default(T);
 			var found = GetComponent<T>();
 			if (found != null) return found;
 			foreach (var child in transform.m_Children) {
+				if (!child.gameObject.activeSelf) continue;
 				found = child.GetComponentInChildren<T>();
 				if (found != null) return found;
 			}
