@@ -42,7 +42,6 @@ public class Player
 		Directory.CreateDirectory(Application.temporaryCachePath);
 		BuildBundles();
 		Engine.EnsureMainThread();
-		// The start is being written beside MyResourceController; found by name so that the host builds before it.
 		MyGame.MyStart.Build();
 	}
 

@@ -1,6 +1,7 @@
 // Stand-in for the engine's player loop: not the engine. The host (stubs/Player, or a test) calls Engine.Step to
-// run one frame with a fixed time step: Start and Update of every active and enabled behaviour, coroutine steps,
-// the main thread's SynchronizationContext posts, AsyncOperation completions, then the destroys of the frame.
+// run one frame with a fixed time step, at the frame's real pace: Start and Update of every active and enabled
+// behaviour, coroutine steps, the main thread's SynchronizationContext posts, AsyncOperation completions, then the
+// destroys of the frame.
 // Awake/OnEnable/OnDisable/OnDestroy are sent as objects become active, inactive or destroyed. Messages are
 // private methods found by name, as the engine does. Engine is a member that only the stand-in has.
 using System;
@@ -18,6 +19,7 @@ namespace UnityEngine
 		static readonly List<AsyncOperation> s_Operations = new List<AsyncOperation>();
 		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> s_Messages = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
 		static MainThreadContext s_Context;
+		static readonly System.Diagnostics.Stopwatch s_Clock = System.Diagnostics.Stopwatch.StartNew();
 
 		/// <summary>Called on the thread that runs the frames: installs the main thread's SynchronizationContext.</summary>
 		public static void EnsureMainThread()
@@ -32,10 +34,14 @@ namespace UnityEngine
 			get { return GameObject.s_All.FindAll(g => g.transform.parent == null && !g.m_Asset).ToArray(); }
 		}
 
-		/// <summary>Runs one frame.</summary>
+		/// <summary>Runs one frame, no sooner than its time comes in real time, as the engine's frames do; the
+		/// worker threads that post back get the time that the frames take.</summary>
 		public static void Step()
 		{
 			EnsureMainThread();
+			var ahead = Time.deltaTime - s_Clock.Elapsed.TotalSeconds;
+			if (ahead > 0) Thread.Sleep(TimeSpan.FromSeconds(ahead));
+			s_Clock.Restart();
 			Time.Advance();
 			foreach (var go in GameObject.s_All.ToArray()) {
 				foreach (var c in go.m_Components.ToArray()) {
