@@ -442,6 +442,10 @@ namespace ADV
             _mainStageCtrl.SetCharacter(targetKey, chrKey);
         }
 
+        public void DeleteCharacter(string targetKey) {
+            _mainStageCtrl.DeleteCharacter(targetKey);
+        }
+
         public string SetCharacterPattern (string targetKey, string patKey, string rsrcKey, AnimationParams prms) {
             return _mainStageCtrl.SetCharacterPattern(targetKey, patKey, rsrcKey, prms);
         }
@@ -1526,7 +1530,7 @@ namespace ADV
                     } else if (_scriptRunner.isScriptFinished) {
                         StartBGM(null, 2f);
                         _seCtrl.Clear();
-                        StageManager.stageManager.PopStage("title");
+                        StageManager.stageManager.PopStage(_currentSaveData.mode == SaveData.Mode.Omake ? null : "title");
                     } else if (textWindow.textMode == TextWindow.TextMode.Auto) {
                         if (!gamePreferencesReflectData.isAutomodeExitOnlyRightClick) {
                             _mainStageCtrl.textWindow.ChangeAutomode();
@@ -1665,13 +1669,13 @@ namespace ADV
                     new string[] {"dontSavePrefButton", "savePrefButton"},
                     "dontConfirmAfter", true);
                 alert.buttonPushed = delegate (AlertController ctrl, int index) {
-                    // Button 0 throws away the changed preferences, but the two confirmation flags
+                    // Button 1 throws away the changed preferences, but the two confirmation flags
                     // are saved first and put back afterwards, so a "don't confirm" choice made
                     // during this quit sequence survives the restore.
-                    if (index == 0) {
+                    if (index == 1) {
                         bool isApproveQuitGame = _prefs.isApproveQuitGame;
                         bool isApproveReflectSettings = _prefs.isApproveReflectSettings;
-                        _settings.gamePreferencesBackup.Restore(_settings.gamePreferencesBackup);
+                        _prefs.Restore(_settings.gamePreferencesBackup);
                         _prefs.isApproveQuitGame = isApproveQuitGame;
                         _prefs.isApproveReflectSettings = isApproveReflectSettings;
                     }
@@ -1739,9 +1743,7 @@ namespace ADV
                                         {
                                             settings.gamePreferences.isApproveReturnTitle = false;
                                         }
-                                        // Auto-saves before popping to the title only when
-                                        // confirmed through the dialog; the path without
-                                        // confirmation pops without an auto-save.
+                                        // Auto-saves before popping to the title.
                                         ExecuteAutoSaveIfNeeded();
                                         StageManager.stageManager.PopStage(stageKey);
                                     }
@@ -1749,6 +1751,7 @@ namespace ADV
                                 };
                                 alert.StartOpen();
                             } else {
+                                ExecuteAutoSaveIfNeeded();
                                 StageManager.stageManager.PopStage(stageKey);
                             }
                             break;

@@ -44,7 +44,7 @@ public static CSVScriptCommandChrDelete Create(CSVScript.BuildInfo buildInfo)
 /// コマンド情報
 /// </summary>
 public static CSVScriptCommandInfo COMMAND_INFO = new CSVScriptCommandInfo(
-		CSVScript.CommandID.Chr, "chr_delete",
+		CSVScript.CommandID.ChrDelete, "chr_delete",
 		0x0008, CSVScriptCommandInfo.BitCommand.IndexLabelAny
 				| CSVScriptCommandInfo.BitCommand.OnNewStageUnabled,
 		Create, "キャララベル");

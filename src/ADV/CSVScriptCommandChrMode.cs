@@ -57,6 +57,7 @@ public static CSVScriptCommandChrMode Create(CSVScript.BuildInfo buildInfo)
 		result = false;
 	}
 	if(!result) return null;
+	buildInfo.SetCharacterModeWithTarget(targetLabel, "null".Equals(dataLabel) ? null : dataLabel);
 	return new CSVScriptCommandChrMode(buildInfo.indexLabel, targetLabel, dataLabel, buildInfo.rowIndex);
 }
 

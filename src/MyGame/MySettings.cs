@@ -1,3 +1,5 @@
+using System.IO;
+using System.Text.RegularExpressions;
 using ADV;
 using ADV.Data;
 using ADV.Resource;
@@ -52,8 +54,30 @@ namespace MyGame
             base.FirstInit();
             if (SaveInfoScheme.currentSaveInfoScheme == null)
             {
-                SaveInfoScheme.currentSaveInfoScheme = SaveInfoScheme.Create(1, SaveInfoScheme.Flags.TitleEnabled | SaveInfoScheme.Flags.CaptionEnabled | SaveInfoScheme.Flags.DateTimeEnabled | SaveInfoScheme.Flags.LockEnabled | SaveInfoScheme.Flags.ThumbnailEnabled | SaveInfoScheme.Flags.QuicksaveEnabled, CHUNK_ID_SAVE_INFO, CHUNK_ID_SAVE_INFO_THUMBNAIL, 6, 6, 160, 90);
+                SaveInfoScheme.currentSaveInfoScheme = SaveInfoScheme.Create(1, SaveInfoScheme.Flags.TitleEnabled | SaveInfoScheme.Flags.CaptionEnabled | SaveInfoScheme.Flags.DateTimeEnabled | SaveInfoScheme.Flags.LockEnabled | SaveInfoScheme.Flags.ThumbnailEnabled | SaveInfoScheme.Flags.QuicksaveEnabled | SaveInfoScheme.Flags.AutoloadEnabled, CHUNK_ID_SAVE_INFO, CHUNK_ID_SAVE_INFO_THUMBNAIL, 6, 6, 160, 90);
             }
+        }
+
+        /// <summary>
+        /// A movie key is a file path under the data folder (CreateMoviePath), so it has an extension; the other
+        /// ids of gameData "bgms" are BGM; a picture key is an event picture when it follows the event naming rule
+        /// (evbg), a background otherwise.
+        /// </summary>
+        public override ResourceType ResourceTypeWithKey(string key)
+        {
+            if (Path.HasExtension(key))
+            {
+                return ResourceType.Nil;
+            }
+            var bgms = anyInfos.bgmInfoList;
+            for (int i = 0; i < bgms.count; i++)
+            {
+                if (bgms.TitleIdAt(i) == key)
+                {
+                    return ResourceType.BGM;
+                }
+            }
+            return Regex.IsMatch(key, "^[a-z]+_(ev|hev)[0-9]+") ? ResourceType.EventBG : ResourceType.Background;
         }
 
         protected override InitData CreateInitData()

@@ -2,10 +2,11 @@
 // engine's editor does, calls the project's start (MyGame.MyStart.Build) and then runs the commands that it reads on
 // standard input, one a line, stepping frames between them:
 //   frames N | wait SECONDS | key NAME | hold NAME | release NAME | mouse N | wheel 1 | wheel -1
-//   click PATH | set PATH VALUE | screen | quit
+//   click PATH | rclick PATH | hover PATH | hover | set PATH VALUE | screen | quit
 // PATH is an object's name (the first active one, depth-first) or the names from its root joined by '/'. Lines that
 // start with '#' and blank lines are skipped. Tests drive the program the same way through Setup and Run.
-//   mono stubs/Player/bin/Debug/net48/Player.exe [--data DIR] [--save DIR]
+//   mono stubs/Player/bin/Debug/net48/Player.exe [--data DIR] [--save DIR] [--stage ID]
+// --stage ID opens that one menu stage alone (MyGame.MyStart.BuildStage), as the editor opens its scene: no Adventure.
 using System;
 using System.Globalization;
 using System.IO;
@@ -18,13 +19,14 @@ public class Player
 {
 	static void Main(string[] args)
 	{
-		string data = "Assets", save = "run/save";
+		string data = "Assets", save = "run/save", stage = null;
 		for (int i = 0; i + 1 < args.Length; i += 2) {
 			if (args[i] == "--data") data = args[i + 1];
 			else if (args[i] == "--save") save = args[i + 1];
+			else if (args[i] == "--stage") stage = args[i + 1];
 			else Console.Error.WriteLine("unknown option: " + args[i]);
 		}
-		Setup(data, save);
+		Setup(data, save, stage);
 		string line;
 		while ((line = Console.ReadLine()) != null) {
 			Console.Write(Run(line));
@@ -32,8 +34,9 @@ public class Player
 		}
 	}
 
-	/// <summary>Sets the paths (the cache beside the save folder), builds the bundles and calls the start.</summary>
-	public static void Setup(string dataDir, string saveDir)
+	/// <summary>Sets the paths (the cache beside the save folder), builds the bundles and calls the start (of one
+	/// stage alone when stage is given).</summary>
+	public static void Setup(string dataDir, string saveDir, string stage = null)
 	{
 		Application.dataPath = Path.GetFullPath(dataDir);
 		Application.persistentDataPath = Path.GetFullPath(saveDir);
@@ -42,7 +45,8 @@ public class Player
 		Directory.CreateDirectory(Application.temporaryCachePath);
 		BuildBundles();
 		Engine.EnsureMainThread();
-		MyGame.MyStart.Build();
+		if (stage != null) MyGame.MyStart.BuildStage(stage);
+		else MyGame.MyStart.Build();
 	}
 
 	/// <summary>The editor's bundle build: each folder Assets/Bundles/KEY/ into Bundles/NAME beside Assets.</summary>
@@ -94,6 +98,19 @@ public class Player
 				if (go != null) PointerHost.Click(go);
 				break;
 			}
+			case "rclick": {
+				// A right click: the button's release is seen by Input in the same frame as the click.
+				var go = Find(rest);
+				if (go != null) {
+					Input.PressMouse(1);
+					PointerHost.Click(go, PointerInputModule.kMouseRightId);
+				}
+				break;
+			}
+			case "hover":
+				// The pointer moves onto the object (off every object when no path is given).
+				PointerHost.Hover(rest.Length == 0 ? null : Find(rest));
+				break;
 			case "set": {
 				int last = rest.LastIndexOf(' ');
 				var go = Find(rest.Substring(0, Math.Max(last, 0)).Trim());
@@ -174,6 +191,8 @@ public class Player
 	{
 		if (!t.gameObject.activeInHierarchy) return;
 		sb.Append(' ', depth * 2).Append(t.name);
+		if (t.localPosition.x != 0 || t.localPosition.y != 0) sb.Append(" pos=(").Append(Num(t.localPosition.x)).Append(',').Append(Num(t.localPosition.y)).Append(')');
+		if (t.localScale.x != 1) sb.Append(" scale=").Append(Num(t.localScale.x));
 		foreach (var c in t.GetComponents<Behaviour>()) {
 			if (!c.enabled) continue;
 			if (c is Text && ((Text)c).text != "") sb.Append(" \"").Append(((Text)c).text.Replace("\n", "\\n")).Append('"');
@@ -182,9 +201,26 @@ public class Player
 			if (c is Toggle) sb.Append(((Toggle)c).isOn ? " [on]" : " [off]");
 			if (c is Slider) sb.Append(" slider=").Append(((Slider)c).value.ToString("0.##", CultureInfo.InvariantCulture));
 			if (c is Button && !((Button)c).interactable) sb.Append(" (disabled)");
+			if (c is Graphic && Hex(((Graphic)c).color) != "FFFFFFFF") sb.Append(" color=").Append(Hex(((Graphic)c).color));
+			if (c is AudioSource && ((AudioSource)c).clip != null) {
+				var a = (AudioSource)c;
+				sb.Append(" clip=").Append(a.clip.name).Append(" volume=").Append(Num(a.volume)).Append(a.isPlaying ? " playing" : " stopped");
+			}
+			if (c is UnityEngine.Video.VideoPlayer) sb.Append(" url=").Append(((UnityEngine.Video.VideoPlayer)c).url).Append(((UnityEngine.Video.VideoPlayer)c).isPlaying ? " playing" : " stopped");
 		}
 		sb.Append('\n');
 		foreach (Transform child in t) Print(sb, child, depth + 1);
+	}
+
+	static string Num(float f)
+	{
+		return f.ToString("0.##", CultureInfo.InvariantCulture);
+	}
+
+	static string Hex(Color color)
+	{
+		Color32 c = color;
+		return string.Format("{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
 	}
 
 	static string Name(UnityEngine.Object asset)

@@ -1,14 +1,17 @@
 // Stand-in for the engine's UnityEngine.Networking (UnityWebRequest and its download handlers): not the engine.
-// Only file:// URLs, which is all the code asks for: the file is read on the next frame after SendWebRequest.
+// Only file:// URLs, which is all the code asks for: the file is read on a worker thread, as the engine downloads off
+// the main thread, and the operation completes on the next frame.
 using System;
 using System.IO;
 using System.Text;
+using System.Threading;
 
 namespace UnityEngine.Networking
 {
 	public class UnityWebRequest
 	{
-		bool m_Aborted;
+		volatile bool m_Aborted;
+		volatile bool m_Done;
 
 		internal UnityWebRequest(string url, DownloadHandler downloadHandler)
 		{
@@ -18,7 +21,12 @@ namespace UnityEngine.Networking
 
 		public string url { get; private set; }
 		public DownloadHandler downloadHandler { get; private set; }
-		public bool isDone { get; private set; }
+		/// <summary>True once the file is read, on whichever thread asks, as in the engine.</summary>
+		public bool isDone
+		{
+			get { return m_Done; }
+		}
+
 		public bool isNetworkError { get; private set; }
 		public string error { get; private set; }
 
@@ -39,11 +47,11 @@ namespace UnityEngine.Networking
 			return url != null && url.StartsWith("file://", StringComparison.Ordinal) ? url.Substring(7) : url;
 		}
 
-		/// <summary>Reads the file on the next frame; a missing file is a network error, as the engine reports it.</summary>
+		/// <summary>Reads the file on a worker thread; a missing file is a network error, as the engine reports it.</summary>
 		public UnityWebRequestAsyncOperation SendWebRequest()
 		{
 			var op = new UnityWebRequestAsyncOperation();
-			Frames.Later(() => {
+			ThreadPool.QueueUserWorkItem(_ => {
 				if (!m_Aborted) {
 					try {
 						downloadHandler.m_Data = File.ReadAllBytes(LocalPath(url));
@@ -51,18 +59,25 @@ namespace UnityEngine.Networking
 						isNetworkError = true;
 						error = "Cannot connect to destination host";
 					}
-					isDone = true;
+					m_Done = true;
 				}
-				op.SetDone();
 			});
+			Frames.Later(() => WhenDone(op));
 			return op;
+		}
+
+		/// <summary>Completes the operation on the first frame after the file is read.</summary>
+		void WhenDone(AsyncOperation op)
+		{
+			if (m_Done) op.SetDone();
+			else Frames.Later(() => WhenDone(op));
 		}
 
 		public void Abort()
 		{
 			if (isDone) return;
 			m_Aborted = true;
-			isDone = true;
+			m_Done = true;
 			isNetworkError = true;
 			error = "Request aborted";
 		}

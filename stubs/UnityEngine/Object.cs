@@ -132,6 +132,8 @@ namespace UnityEngine
 
 		public Component AddComponent(Type type)
 		{
+			// As the engine: a RectTransform takes the Transform's place, and here the Transform already is one.
+			if (type == typeof(RectTransform)) return m_Transform;
 			var c = (Component)Activator.CreateInstance(type, true);
 			c.m_GameObject = this;
 			m_Components.Add(c);
@@ -429,7 +431,12 @@ namespace UnityEngine
 				foreach (var item in (IList)value) list.Add(CopyValue(item, map));
 				return list;
 			}
-			if (value is Events.UnityEventBase) return Activator.CreateInstance(type);
+			if (value is Events.UnityEventBase) {
+				var e = (Events.UnityEventBase)Activator.CreateInstance(type);
+				var from = (Events.UnityEventBase)value;
+				for (int i = 0; i < from.m_PersistentCalls.Count; i++) e.AddPersistentListener((Object)CopyValue(from.m_PersistentCalls[i].Key, map), from.m_PersistentCalls[i].Value, from.m_PersistentArguments[i]);
+				return e;
+			}
 			if (type.IsValueType && !type.IsPrimitive) {
 				var boxed = Activator.CreateInstance(type);
 				CopyFields(value, boxed, map);

@@ -75,11 +75,11 @@ namespace ADV.Controller {
 		}
 
 		/// <summary>
-		/// The sprite and colour lines dereference chrPrefs before the null check, so the defaults
-		/// only apply to the three setters.
+		/// Without preferences the icon is cleared, the colour images keep their colours and the three
+		/// setters show the defaults.
 		/// </summary>
 		protected virtual void ChrPrefsChanged(ChrPrefs chrPrefs) {
-			this._chrImage.sprite = _icons.GetSprite("sysicon_" + chrPrefs.id);
+			this._chrImage.sprite = chrPrefs != null ? _icons.GetSprite("sysicon_" + chrPrefs.id) : null;
 			this._voiceEnabledSetter.ResetTargetPreferences();
 			this._voiceVolumeSetter.ResetTargetPreferences();
             this._textColorCommonValueSetter.ResetTargetPreferences();
@@ -91,15 +91,14 @@ namespace ADV.Controller {
 				ve = chrPrefs.isVoiceEnabled;
 				vv = chrPrefs.voiceVolume;
 				tc = chrPrefs.isTextColorCommon;
+				this._normalTextColorImage.color = ColorTool.ConvertARGB32ToColor(chrPrefs.textColor);
+				this._alreadyReadTextColorImage.color = ColorTool.ConvertARGB32ToColor(chrPrefs.alreadyReadTextColor);
 			}
 			else {
 				ve = true;
 				vv = 0.5f;
 				tc = false;
 			}
-
-			this._normalTextColorImage.color = ColorTool.ConvertARGB32ToColor(chrPrefs.textColor);
-			this._alreadyReadTextColorImage.color = ColorTool.ConvertARGB32ToColor(chrPrefs.alreadyReadTextColor);
 			
 			this._voiceEnabledSetter.SetBoolValue(ve);
 			this._voiceVolumeSetter.SetFloatValue(vv);

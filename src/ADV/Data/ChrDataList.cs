@@ -169,11 +169,11 @@ namespace ADV.Data
 		public static ChrDataList Create<T>(T[] array, bool nameEnabled) where T : ChrData
 		{
 			var count = array.GetCount();
-			var datas = new ChrData[count];
+			var datas = new Dictionary<string, ChrData>(count);
 			for(var i = 0; i < count; i++)
-				datas[i] = array[i];
-			// This calls Create<ChrData> with the same arguments, so it recurses into itself.
-			return Create<ChrData>(datas, nameEnabled);
+				datas[array[i].id] = array[i];
+			// An array names no default character.
+			return new ChrDataList(datas, null);
 		}
 
 		private static string KEY_DEFAULT_CHARACTER_ID = "defaultCharacterId";

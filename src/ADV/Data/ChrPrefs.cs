@@ -13,6 +13,7 @@ namespace ADV.Data
 			// The rules must be set before any Set call, since the values are typed by the keys
 			// the rules registered.
 			base.rules =  rules_;
+			base.valueConverter = rules_;
 			// デフォルト値
 			SetBoolValue(ChrPrefRules.KEY_VOICE_ENABLED, true);
 			SetStringValue(ChrPrefRules.KEY_ID, id_);

@@ -61,7 +61,7 @@ namespace ADV.Data
             }
 
             // ボイスはフォーカスされてなくても読み上げる
-            _voiceVolume = chrPrefs.isVoiceEnabled ? chrPrefs.voiceVolume * totalVolume : 0;
+            _voiceVolume = chrPrefs.isVoiceEnabled ? chrPrefs.voiceVolume * data.voiceVolume : 0;
 
             // テキストの色反映.
             _isTextDisplayOnVoice = data.isTextDisplayOnVoice || _voiceVolume == 0;

@@ -125,7 +125,7 @@ namespace ADV.Data
 				var  key = acc.StringAtIndex(i);
 				if( key == null || !_seenedDict.ContainsKey(key) )
 				{
-					return; 
+					continue; 
 				}
 				_seenedDict[key] = true;
 			}

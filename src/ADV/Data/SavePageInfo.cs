@@ -160,17 +160,17 @@ public class SavePageInfo
         long autoFileId = acc.IntForKey(JSON_KEY_AUTOLOAD_FILE_ID, -1);
         long autoDataIndex = acc.IntForKey(JSON_KEY_AUTOLOAD_DATA_INDEX, -1);
 
-        // currentFileId チェック
+        // currentFileId チェック (quick:-1, auto:-2 も可)
         // ... intの範囲外なら、0:first page
-        if (currentFileId < 0 || currentFileId >= int.MaxValue) {
+        if (currentFileId < SaveInfoList.AUTO_SAVE_FILE_ID || currentFileId >= int.MaxValue) {
             currentFileId = 0;
         }
 
-        // autoFileId チェック
+        // autoFileId チェック (quick:-1, auto:-2 も可)
         // ... オートローダファイルIDが無効ならば、dataIndexも無効
-        if (autoFileId < 0 || autoFileId >= scheme.savePageCount ||
+        if (autoFileId < SaveInfoList.AUTO_SAVE_FILE_ID || autoFileId >= scheme.savePageCount ||
             autoDataIndex < 0 || autoDataIndex >= scheme.saveDataCount) {
-            autoFileId = -1;
+            autoFileId = SaveInfoList.INVALID_SAVE_FILE_ID;
             autoDataIndex = -1;
         }
 

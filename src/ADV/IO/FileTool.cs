@@ -92,8 +92,7 @@ namespace ADV.IO {
 				}
 				return null;
 			}
-			// Returns the deflate stream while the crypto stream is used only in the error path.
-			return defs;
+			return crs;
 		}
 
 		// 文字列読込み
@@ -164,9 +163,10 @@ namespace ADV.IO {
 			BinaryChunk chunk;
 			do {
 				chunk = reader.GetNextBinary();
-				// Reading stops at the first invalid chunk or when the delegate returns false;
-				// either way the result is false.
-				if(!chunk.isValid || !dlg(chunk)) result = false;
+				// Reading stops after the last chunk, or with a false result when the delegate
+				// returns false.
+				if(!chunk.isValid) break;
+				if(!dlg(chunk)) result = false;
 			}while(result);
 			return result;
 		}

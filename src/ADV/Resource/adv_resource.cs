@@ -466,8 +466,10 @@ namespace ADV.Resource
 			}
 			else
 			{
-				// The synchronous path reads the result straight after sending, without waiting
-				// for the request to finish.
+				// The synchronous path waits for the request to finish before reading the result.
+				while(!req.isDone)
+				{
+				}
 				res = FinishLoad(key, rsrcType);
 			}
 			return res;

@@ -347,13 +347,12 @@ public class CSVScript : Script, IEnumerable {
 			columnStr = cmd.indexLabel;
 			if(columnStr != null) {
 				// The first row to use a label keeps it, and a later duplicate is reported with
-				// that 1-based row. Stored values are raw CSV row indices, not positions in
-				// commandList.
+				// that 1-based row. Stored values are positions in commandList.
 				if(indexLabelDict.TryGetValue(columnStr, out refIndex)) {
 					isEnabled = false;
-					CSVScriptCommand.AddCreatingError(String.Format("インデックスラベルが行{0}と重複", refIndex + 1), buildInfo);
+					CSVScriptCommand.AddCreatingError(String.Format("インデックスラベルが行{0}と重複", commandList[refIndex].rowIndex + 1), buildInfo);
 				} else {
-					indexLabelDict[columnStr] = rowIndex;
+					indexLabelDict[columnStr] = commandList.Count;
 				}
 			}
 			// 最初のコマンドがスクリプトコマンドではない場合はエラーに登録する
@@ -448,8 +447,7 @@ public class CSVScript : Script, IEnumerable {
 					blockInfos.Add(new BlockInfo(startIndex, i));
 					int jumpIndex;
 					// Labels not found in this script are skipped, so cross-script jumps add no
-					// block. The jump index is a CSV row index while cmdAry holds only non-blank
-					// rows, so the two agree only when no rows were skipped.
+					// block.
 					if(indexLabelDict.TryGetValue(cmd.dataLabel, out jumpIndex)) AddBlockInfo(cmdAry, indexLabelDict, blockInfos, jumpIndex);
 				} return;
 				case CommandID.Switch: {
@@ -671,17 +669,16 @@ public class CSVScript : Script, IEnumerable {
 			string mode = CharacterModeWithTarget(target);
 			if(_chrPatDict == null) _chrPatDict = new Dictionary<string, Dictionary<string, string>>(4);
 			Dictionary<string, string> dict;
-			// Resource keys are cached per character and pattern, with the mode read at first
-			// lookup. A later mode change for the same character, with the same pattern label,
-			// returns the cached key.
+			// Resource keys are cached per character, mode and pattern.
 			if(!_chrPatDict.TryGetValue(chr, out dict)) {
 				dict = new Dictionary<string, string>(4);
 				_chrPatDict[chr] = dict;
 			}
 			string resourcePatLabel;
-			if(!dict.TryGetValue(pat, out resourcePatLabel)) {
+			string modePat = (mode != null) ? mode + "/" + pat : pat;
+			if(!dict.TryGetValue(modePat, out resourcePatLabel)) {
 				resourcePatLabel = _resourceGetter.CreateCharacterResourceKey(chr, mode, pat);
-				dict[pat] = resourcePatLabel;
+				dict[modePat] = resourcePatLabel;
 			}
 
 			return resourcePatLabel;

@@ -146,10 +146,10 @@ namespace ADV.Script {
 
 				} else {
 					float tTime = GetTime(buildInfo, 4, GetTimeCommand.EnableZero);
-					// A negative time is a build error. Zero leaves animParams null so the pattern
-					// switches at once. A positive time such as 0.5 becomes a TimeAnimationParams
-					// of 0.5 seconds.
-					if (tTime < 0.0f) {
+					// A time that is not a number or negative (NaN from GetTime) is a build error.
+					// Zero leaves animParams null so the pattern switches at once. A positive time
+					// such as 0.5 becomes a TimeAnimationParams of 0.5 seconds.
+					if (float.IsNaN(tTime)) {
 						tIsOK = false;
 					} else if (tTime > 0.0f) {
 						animParams = new TimeAnimationParams(tTime);
@@ -1161,6 +1161,7 @@ namespace ADV.Script {
 				case 4:
 					if (IsDefault(buildInfo, 3)) {	// デフォルトのパラメータ
 						animPrms = tAnimater.PrepareDefaultAnimationParams();
+						break;
 					}
 					tAnimtLbl = buildInfo.columns[3];
 					// The literal "stop" in the parameter column means stop the animation, and
@@ -1483,9 +1484,9 @@ namespace ADV.Script {
 			string[] tSwitchArray = new string[tSwitchCount - 3];
 			for (int i = 3; i < tSwitchCount; ++i) {
 				int si = i - 3;
-				// Branch i is checked as parameter index i - 3, so errors name the branch's own
+				// Branch i is checked as parameter index i - 2, so errors name the branch's own
 				// position.
-				if (!GetTextParam(buildInfo, i, si, out tSwitchArray[si])) {
+				if (!GetTextParam(buildInfo, i, si + 1, out tSwitchArray[si])) {
 					tIsOK = false;
 				}
 			}

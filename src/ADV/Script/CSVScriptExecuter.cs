@@ -35,6 +35,7 @@ public abstract class CSVScriptExecuter {
 	public virtual bool Chr					(CSVScriptRunner runner, CSVScriptCommand command) { return true; }
 	public virtual bool ChrAnim				(CSVScriptRunner runner, CSVScriptCommand command) { return true; }
 	public virtual bool ChrDelete			(CSVScriptRunner runner, CSVScriptCommand command) { return true; }
+	public virtual bool ChrMode				(CSVScriptRunner runner, CSVScriptCommand command) { return true; }
 	public virtual bool ChrPat				(CSVScriptRunner runner, CSVScriptCommand command) { return true; }
 	public virtual bool ChrPos				(CSVScriptRunner runner, CSVScriptCommand command) { return true; }
 	public virtual bool GoTo				(CSVScriptRunner runner, CSVScriptCommand command) { return true; }

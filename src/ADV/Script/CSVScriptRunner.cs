@@ -82,6 +82,7 @@ namespace ADV.Script {
 			_cmdArray[ (int)CSVScript.CommandID.Chr ] = exec.Chr;
 			_cmdArray[ (int)CSVScript.CommandID.ChrAnim ] = exec.ChrAnim;
 			_cmdArray[ (int)CSVScript.CommandID.ChrDelete ] = exec.ChrDelete;
+			_cmdArray[ (int)CSVScript.CommandID.ChrMode ] = exec.ChrMode;
 			_cmdArray[ (int)CSVScript.CommandID.ChrPat ] = exec.ChrPat;
 			_cmdArray[ (int)CSVScript.CommandID.ChrPos ] = exec.ChrPos;
 			// EventBG shares the BG handler.

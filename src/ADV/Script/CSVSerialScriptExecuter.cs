@@ -80,6 +80,11 @@ public class CSVSerialScriptExecuter : CSVScriptExecuter {
         return true;
     }
 
+    public override bool ChrDelete(CSVScriptRunner runner, CSVScriptCommand command) {
+        _adv.DeleteCharacter(command.targetLabel);
+        return true;
+    }
+
     public override bool ChrPat(CSVScriptRunner runner, CSVScriptCommand command) {
         string errorMsg = _adv.SetCharacterPattern(command.targetLabel, command.dataLabel
                                                   , command.resourceLabel, _adv.isSkipNeeded ? null : command.animationParams);

@@ -82,10 +82,10 @@ void Awake()
 		} catch(Exception) {}
 	}
 	var sm = StageManager.stageManager;
-	// The title check takes priority, so only Load is blocked when coming from the title, even
-	// during bonus.
-	if(sm.previousStageName == "title") { // タイトルから来たときはロード禁止
-		forbidFlags |= 1 << (byte)ButtonId.Load;
+	// The title check takes priority, so only Save is blocked when coming from the title (there is
+	// no game to save), even during bonus.
+	if(sm.previousStageName == "title") { // タイトルから来たときはセーブ禁止
+		forbidFlags |= 1 << (byte)ButtonId.Save;
 	} else if(sm.Contains("bonus")) { // ボーナス中にはロード禁止とタイトルボタン禁止
 		forbidFlags |= (1 << (byte)ButtonId.Load) | (1 << (byte)ButtonId.Title);
 	}

@@ -163,9 +163,9 @@ namespace ADV.Stage
 			// セーブページの初期化
 			_savePageInfo = Settings.settings.anyInfos.savePageInfo;
 			_pageSelector.Setup (_savePageInfo.currentFileId);
-			// Stores the index the selector settled on, which can differ from the saved id when
-			// that id is out of range.
-			_savePageInfo.currentFileId = _pageSelector.selectedIndex;
+			// Stores the file id of the page the selector settled on, which can differ from the
+			// saved id when that id is out of range.
+			_savePageInfo.currentFileId = _pageSelector.CreateSelectedFileId ();
 			_pageSelector.buttonSelected = PageSelectorButtonSelected;
 
 			// 機能選択ボタンの初期化
@@ -296,6 +296,7 @@ namespace ADV.Stage
 					if(saveData != null)
 					{
 						adv.currentSaveData = saveData;
+						saveData.ClearModified();
 					}
 
 					switch (saveInfoList.fileId) {	// クイック、オートは別途アップデート

@@ -279,6 +279,17 @@ namespace ADV.Stage
 			return chr;
 		}
 
+		// キャラを退場させる
+		public void DeleteCharacter (string identifier)
+		{
+			Character chr = GetCharacter (identifier);
+			if (chr == null) {
+				return;
+			}
+			_chrDict.Remove (identifier);
+			Destroy (chr.gameObject);
+		}
+
 		// キャラのパターンを更新するおまじない。eventCommand実行中以外は想定していない。
 		public string SetCharacterPattern (string identifier, string patKey, string rsrcKey, AnimationParams prms)
 		{

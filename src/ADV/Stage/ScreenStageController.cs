@@ -638,6 +638,15 @@ namespace ADV.Stage
 			}
 		}
 
+		public void DeleteCharacter(string targetLabel)
+		{
+			var stg = currentStage;
+			if(stg != null && stg.stageType == Stage.StageType.Scene)
+			{
+				((SceneStage)stg).DeleteCharacter(targetLabel);
+			}
+		}
+
 		public string SetCharacterPattern(string targetKey, string patKey, string rsrcKey, AnimationParams prms)
 		{
 			// Animation parameters are dropped while a stage is being prepared, so the pattern is

@@ -516,13 +516,13 @@ public class SystemStage : ExternalStageChangeButtonsStage
 	}
 
 	/// <summary>
-	/// The UIBehaviour disabled is the first one on the object, which is not necessarily the marked
-	/// layout component.
+	/// Disables the object's IStopLayoutGroup component, if it has one.
 	/// </summary>
 	private void StopLayoutGroup(UnityEngine.GameObject gameObj)
 	{
-		if (gameObj.GetComponent<VELVEREN.Display.IStopLayoutGroup>() != null) {
-			gameObj.GetComponent<UnityEngine.EventSystems.UIBehaviour>().enabled = false;
+		var stopLG = gameObj.GetComponent<VELVEREN.Display.IStopLayoutGroup>() as UnityEngine.EventSystems.UIBehaviour;
+		if (stopLG != null) {
+			stopLG.enabled = false;
 		}
 	}
 

@@ -98,13 +98,13 @@ public class TitleStage : ExternalStage
 
 	protected override UnityEngine.KeyCode[] CreateShortcutKeycodeArray()
 	{
-		return new UnityEngine.KeyCode[] {KeyCode.F11};
+		return new UnityEngine.KeyCode[] {KeyCode.F9};
 	}
 
 	protected override void ExecuteShortcut(UnityEngine.KeyCode keyCode)
 	{
 		switch (keyCode) {
-			case KeyCode.F11:
+			case KeyCode.F9:
 				if (_loadButton.interactable) {
 					_loadButton.onClick.Invoke();
 				}

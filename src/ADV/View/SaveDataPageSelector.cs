@@ -242,12 +242,9 @@ namespace ADV.View
 			
 			if (index != _selectedIndex)
 			{
-				// Turning the toggle on raises SetPageIndex through its listener, and the direct
-				// call below fires buttonSelected a second time.
+				// Turning the toggle on raises SetPageIndex through its listener.
 				_pageToggles[index].isOn = true;
 			}
-
-			SetPageIndex(true, index);
 		}
 
 

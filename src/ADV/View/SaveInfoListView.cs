@@ -205,18 +205,16 @@ namespace ADV.View
 				// 2回押しのタイミングをチェック。
 				
 				int frameCount = Time.frameCount;
-				// The frame delta is converted with fixedDeltaTime, not real frame time. For
-				// example, 30 frames at 0.02s gives 0.6s, which is under 1s and counts as a double
-				// tap.
+				// The frame delta is converted with the frame time. For example, 30 frames at
+				// 1/60s gives 0.5s, which is under 1s and counts as a double tap.
 				bool doubleTap = (frameCount - _pushFrameCount)
-					* Time.fixedDeltaTime < TAP_TIME_SPAN;
+					* Time.deltaTime < TAP_TIME_SPAN;
 				
 				_pushFrameCount = frameCount;
 
 				if (!doubleTap)
 				{
 					// A slow second press only restarts timing; the slot stays selected.
-					_pushFrameCount = 0;
 					return;
 				}
 				

@@ -66,9 +66,8 @@ namespace VELVEREN.View {
 		/// </summary>
 		public int maxButtonCount{
 			get{
-				// With three spacings this gives 5, but SetupButtons rejects any total that
-				// reaches this value, so at most 4 buttons are accepted.
-				return _buttonHorizontalSpacings.GetCount() + 2;
+				// Each count from 2 buttons up takes one spacing, so three spacings give 4.
+				return _buttonHorizontalSpacings.GetCount() + 1;
 			}
 		}
 
@@ -271,10 +270,10 @@ namespace VELVEREN.View {
 				totalButtonCount++;
 			}
 
-			int maxButtonCount = _buttonHorizontalSpacings.GetCount() + 2;
+			int maxButtonCount = _buttonHorizontalSpacings.GetCount() + 1;
 			// When the count is out of range, only one slot is shown, filled by the cancel button
 			// or by the first normal button.
-			if(totalButtonCount < 0 || totalButtonCount >= maxButtonCount){
+			if(totalButtonCount < 0 || totalButtonCount > maxButtonCount){
 				Debug.LogErrorFormat("ボタン数({0})が不当(1～{1})", totalButtonCount, maxButtonCount);
 				totalButtonCount = 1;
 			}

@@ -1,0 +1,85 @@
+using ADV.Data;
+using MyGame;
+using Xunit;
+
+/// <summary>
+/// Configuration, backlog, previous choice, return to title and quit, tooltips and notifications (J5, J6, J11, J13,
+/// J15), driven from the program's start.
+/// </summary>
+[Collection("Player")]
+public class ConfigTests
+{
+	static string[] Screens(string output)
+	{
+		return output.Split(new[] { "EventSystem\n" }, System.StringSplitOptions.RemoveEmptyEntries);
+	}
+
+	[Fact]
+	public void ConfigurationIsKeptOnLeavingAndReadBackAtTheNextStart()
+	{
+		var save = PlayerRun.NewSaveFolder();
+		var screens = Screens(PlayerRun.Run(save, "wait 3\nclick Configuration\nwait 3\nset TextSpeedRatio 0.5\nclick IsTextColorCommon\nclick TextColorNormal\nwait 1\nset Green 0\nset Blue 0\nwait 1\nclick PickDecide\nwait 1\nscreen\nclick Return\nwait 1\nscreen\nclick Button2\nwait 3\n"));
+		Assert.Contains("TextColorNormal image=blank color=FF0000FF", screens[0]);
+		Assert.Contains("Message \"変更した設定を保存しますか？\"", screens[1]);
+
+		screens = Screens(PlayerRun.Run(save, "wait 3\nclick Configuration\nwait 3\nscreen\nclick Return\nwait 2\nclick NewGame\nwait 3\nscreen\n"));
+		Assert.Contains("TextSpeedRatio image=blank slider=0.5", screens[0]);
+		Assert.Contains("IsTextColorCommon image=blank [on]", screens[0]);
+		Assert.Contains("Text \"おはよう。今日はいい天気だね。\" color=FF0000FF", screens[1]);
+	}
+
+	[Fact]
+	public void BacklogShowsTheLinesJumpsBackAndReplaysAVoice()
+	{
+		var screens = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), "wait 3\nclick NewGame\nwait 3\nclick ClickCatcher\nwait 1\nclick ClickCatcher\nwait 1\nclick ClickCatcher\nwait 1\nclick ClickCatcher\nwait 2\nkey F6\nwait 2\nclick Voice\nframes 3\nscreen\nclick 0\nwait 1\nscreen\nclick Button1\nwait 3\nscreen\n"));
+		Assert.Contains("Text \"窓の外で小鳥が鳴いている。\"", screens[0]);
+		Assert.Contains("Voice clip=hina_002 volume=0.72 playing", screens[0]);
+		Assert.Contains("Message \"この場面に戻りますか？\"", screens[1]);
+		Assert.DoesNotContain("    History", screens[2]);
+		Assert.Contains("Text \"おはよう。今日はいい天気だね。\"", screens[2]);
+	}
+
+	[Fact]
+	public void PreviousChoiceWithoutAChoiceIsRefused()
+	{
+		var screens = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), "wait 3\nclick NewGame\nwait 3\nkey F7\nwait 1\nscreen\n"));
+		Assert.Contains("Message \"前の選択肢がありません\"", screens[0]);
+	}
+
+	[Fact]
+	public void TitleKeyReturnsToTheTitleAfterTheConfirmationWithAnAutoSave()
+	{
+		var screens = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), "wait 3\nclick NewGame\nwait 3\nkey F11\nwait 1\nscreen\nclick Button1\nwait 3\nscreen\n"));
+		Assert.Contains("Message \"タイトルに戻りますか？\"", screens[0]);
+		Assert.Contains("title(Clone)", screens[1]);
+		Assert.DoesNotContain("Continue image=blank (disabled)", screens[1]);
+	}
+
+	[Fact]
+	public void TooltipAndNotification()
+	{
+		var screens = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), "wait 3\nclick NewGame\nwait 3\nhover Log\nframes 2\nscreen\nhover\nkey F5\nframes 10\nscreen\n"));
+		Assert.Contains("Text \"履歴を見る\"", screens[0]);
+		Assert.DoesNotContain("TooltipView", screens[1]);
+		Assert.Contains("Text \"オート\"", screens[1]);
+	}
+
+	[Fact]
+	public void DontSaveAtQuitKeepsTheSavedPreferences()
+	{
+		var save = PlayerRun.NewSaveFolder();
+		PlayerRun.Run(save, "wait 3\nclick Configuration\nwait 3\nset TextSpeedRatio 0.5\nclick Return\nwait 1\nclick Button2\nwait 3\nclick Configuration\nwait 3\nset TextSpeedRatio 0.3\nquit\nwait 1\nclick Button1\nwait 1\nclick Button1\nwait 1\n");
+		var screens = Screens(PlayerRun.Run(save, "wait 3\nclick Configuration\nwait 3\nscreen\n"));
+		Assert.Contains("TextSpeedRatio image=blank slider=0.5", screens[0]);
+	}
+
+	[Fact]
+	public void VoiceVolumeOutsideItsRangeIsClamped()
+	{
+		var prefs = new MyChrPrefs(new MyChrPrefRules(), "hina01");
+		prefs.SetFloatValue(ChrPrefRules.KEY_VOICE_VOLUME, 1.5f);
+		Assert.Equal(1f, prefs.voiceVolume);
+		prefs.SetFloatValue(ChrPrefRules.KEY_VOICE_VOLUME, -0.5f);
+		Assert.Equal(0f, prefs.voiceVolume);
+	}
+}
