@@ -55,8 +55,8 @@ public class BonusTests
 	}
 
 	// With only s03 passed (not a finish scene) the title's Bonus button is off; with the finish scene s02 passed it
-	// is on, and s03 is locked until passed. In the replay the recorded choice bits decide: one bit (池, whose branch
-	// jumps to s01) is picked at once; two bits (ベンチ and 丘) offer only those. The jump and the script's end both
+	// is on, and s03 is locked until passed. In the replay the recorded choice bits decide: one bit (池) is picked at
+	// once; two bits (丘, whose branch jumps to s01, and ベンチ) offer only those. The script's end and the jump both
 	// return to the bonus stage.
 	[Fact]
 	public void SceneSheetReplaysPassedScenesInOmakeModeAndReturns()
@@ -68,7 +68,7 @@ public class BonusTests
 		Assert.EndsWith("image=s03 (disabled)", Line(s[0], "Icon2"));
 
 		string feed = "";
-		for (int i = 0; i < 5; i++) {
+		for (int i = 0; i < 6; i++) {
 			feed += "click ClickCatcher\nwait 1.5\nscreen\n";
 		}
 		s = Screens(PlayerRun.Run(SaveFolder(PASSED.Replace("{0}", "\"s02\", \"s03\"").Replace("{1}", "2")),
@@ -78,16 +78,19 @@ public class BonusTests
 			Assert.EndsWith("(disabled)", Line(s[0], button));
 		}
 		Assert.DoesNotContain("(disabled)", Line(s[0], "Log"));
-		Assert.NotNull(Array.Find(s, x => x.Contains("Text \"（池のほとりを歩いて家に帰った）\"")));
+		Assert.NotNull(Array.Find(s, x => x.Contains("Text \"（池のほとりを歩いた）\"")));
 		Assert.Null(Array.Find(s, x => x.Contains("ChoiceWindow")));
 		Assert.NotNull(Line(s[s.Length - 1], "SceneSheet"));
 
 		s = Screens(PlayerRun.Run(SaveFolder(PASSED.Replace("{0}", "\"s02\", \"s03\"").Replace("{1}", "5")),
 			OPEN_BONUS + "click Scene\nwait 1\nclick Icon2\nwait 4\nclick ClickCatcher\nwait 1.5\nclick ClickCatcher\nwait 1.5\nscreen\n"
-			+ "click 丘に登る\nwait 1\n" + feed));
-		Assert.EndsWith("(disabled)", Line(s[0], "池を見に行く"));
-		Assert.DoesNotContain("(disabled)", Line(s[0], "ベンチで休む"));
-		Assert.NotNull(Array.Find(s, x => x.Contains("Text \"（丘の上から町を眺めた）\"")));
+			+ "click Choice(Clone)\nwait 1\n" + feed));
+		var choices = Array.FindAll(s[0].Split('\n'), x => x.Trim().StartsWith("Choice(Clone)"));
+		Assert.Equal(3, choices.Length);
+		Assert.DoesNotContain("(disabled)", choices[0]);
+		Assert.EndsWith("(disabled)", choices[1]);
+		Assert.DoesNotContain("(disabled)", choices[2]);
+		Assert.NotNull(Array.Find(s, x => x.Contains("Text \"（丘に登ってから家に帰った）\"")));
 		Assert.NotNull(Line(s[s.Length - 1], "SceneSheet"));
 	}
 
@@ -102,7 +105,8 @@ public class BonusTests
 		Assert.EndsWith("(disabled)", Line(s[0], "夕暮れ"));
 		Assert.DoesNotContain("(disabled)", Line(s[0], "オープニング"));
 		Assert.Contains("slider=50", Line(s[0], "Volume"));
-		Assert.Contains("clip=bgm01 volume=0.5", Line(s[1], "Audio"));
+		Assert.EndsWith("clip=bgm01 volume=0.5 playing", Line(s[1], "Audio"));
+		Assert.Equal("BGM", Line(s[1], "BGM"));   // the game's BGM stops meanwhile
 		Assert.Contains("clip=bgm01 volume=0.8", Line(s[2], "Audio"));
 		Assert.EndsWith("/Assets/op.mp4 playing", Line(s[3], "Overlay"));
 		Assert.Null(Line(s[4], "Overlay"));   // a click ends the movie

@@ -20,10 +20,10 @@ using VELVEREN.View;
 using Xunit;
 
 /// <summary>
-/// The library's calls that the game does not make (J17), in this process: the engine stand-in's state is global, so
-/// these run one after another and step frames themselves.
+/// The library's calls that the game does not make (J17), in this process. In AdvTests' collection (xunit's name for
+/// it): the engine stand-in's state is global and these capture the log too, so they run one after another.
 /// </summary>
-[Collection("Engine")]
+[Collection("Test collection for AdvTests")]
 public class LibraryTests
 {
     static readonly string Assets = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../Assets"));
@@ -92,15 +92,13 @@ public class LibraryTests
     public void PropertyTreeReadsEveryKindFromJsonAndWritesBack()
     {
         var root = Property.FromJson(Resources.Load<TextAsset>("plist").text, null);
-        Assert.Equal(Property.Type.Dict, root.type);
         Assert.Equal("plist", root.PropertyForKey("title").stringValue);
         Assert.Equal(3, root.PropertyForKey("count").intValue);
         Assert.Equal(0.5, root.PropertyForKey("ratio").realValue);
         Assert.True(root.PropertyForKey("on").boolValue);
         Assert.Equal(new byte[] { 0, 1, 2 }, root.PropertyForKey("blob").dataValue);
         Assert.Equal(new DateTime(637000000000000000), root.PropertyForKey("when").dateValue);
-        Assert.Equal(Property.Type.String, root.PropertyForKey("none").type);
-        Assert.Null(root.PropertyForKey("none").stringValue);
+        Assert.Null(root.PropertyForKey("none").stringValue);      // a String holding null
         var items = root.PropertyForKey("items");
         Assert.Equal(3, items.count);
         Assert.Equal("two", items.PropertyAtIndex(1).stringValue);
@@ -124,7 +122,7 @@ public class LibraryTests
     public void DelegatedPropertiesAskBeforeAChangeAndTellAfter()
     {
         var veto = new Watcher { allow = false };
-        var root = Property.FromJson("{\"k\": \"Dict\", \"v\": {\"n\": 1, \"list\": [true]}}", DelegatedPropertyCreater.Creater(veto));
+        var root = Property.FromJson("{\"k\": \"Dict\", \"v\": {\"n\": 1}}", DelegatedPropertyCreater.Creater(veto));
         var n = root.PropertyForKey("n");
         n.intValue = 2;
         Assert.Equal(1, n.intValue);

@@ -445,9 +445,9 @@ namespace ADV
 				}
 				_started = true;
 				ADV.Resource.SystemResources sysRsrc = Settings.settings.systemResources;
-				// The test is <=, so loading stops only after the count goes past the maximum.
-				// With a maximum of 3, up to 4 entries get a holder.
-				for (int i = 0, cnt = _voiceInfoList.Count; i < cnt && _loadedVoiceCount <= _maxVoiceCount; i++) {
+				// Loading stops once the count reaches the maximum: with a maximum of 3, up to 3
+				// entries get a holder.
+				for (int i = 0, cnt = _voiceInfoList.Count; i < cnt && _loadedVoiceCount < _maxVoiceCount; i++) {
 					VoiceInfo info = _voiceInfoList[i];
 					if (info.resourceHolder == null) {
 						// 先頭から最大ボイス数までロードする

@@ -1,7 +1,6 @@
 using ADV;
 using ADV.Controller;
 using ADV.Stage;
-using ADV.Util;
 using ADV.View;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -40,7 +39,7 @@ namespace MyGame
             MenuButton(groupButtons.transform, "Group1", null, null);
             MenuButton(groupButtons.transform, "Group2", null, null);
             Set(chara, "_buttons", groupButtons);
-            Set(chara, "_coverObj", Node("Cover", chara.transform, typeof(Image)));
+            Set(chara, "_coverObj", Node("Cover", chara.transform));
             Set(stage, "_charaButtonsCtrl", chara);
 
             MenuButton(t, "Return", "PopScene", null);
@@ -92,7 +91,9 @@ namespace MyGame
 
             var cell = Node("BonusBGMCell", null, typeof(Image)).AddComponent<BonusBGMCell>();
             ((RectTransform)cell.transform).sizeDelta = new Vector2(600, 60);
-            cell.gameObject.AddComponent<Button>().onClick.AddPersistentListener(cell, "PushButton");
+            var button = cell.gameObject.AddComponent<Button>();
+            Set(button, "m_TargetGraphic", cell.GetComponent<Image>());
+            button.onClick.AddPersistentListener(cell, "PushButton");
             Set(cell, "_iconImage", Node("Icon", cell.transform, typeof(Image)).GetComponent<Image>());
             Set(cell, "_text", Node("Title", cell.transform, typeof(ADV.View.Text)).GetComponent<ADV.View.Text>());
             Set(music, "_cellSeed", Prefab("Seeds/BonusBGMCell", cell.gameObject).GetComponent<BonusBGMCell>());
