@@ -40,10 +40,23 @@ public class ConfigTests
 	}
 
 	[Fact]
-	public void PreviousChoiceWithoutAChoiceIsRefused()
+	public void PreviousChoiceIsOfferedAgainAfterTheConfirmation()
 	{
-		var screens = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), "wait 3\nclick NewGame\nwait 3\nkey F7\nwait 1\nscreen\n"));
+		var screens = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), "wait 3\nclick NewGame\nwait 3\nkey F7\nwait 1\nscreen\nclick Button1\nwait 1\n"
+			+ "hold LeftControl\nwait 5\nrelease LeftControl\nwait 1\nclick Choice(Clone)\nwait 1\nkey F7\nwait 1\nscreen\nclick Button1\nwait 3\nscreen\n"));
 		Assert.Contains("Message \"前の選択肢がありません\"", screens[0]);
+		Assert.Contains("Message \"前の選択肢に戻りますか？\"", screens[1]);
+		Assert.Contains("Text \"（さて、どうしようかな）\"", screens[2]);
+		Assert.Contains("Text \"公園に行く\"", screens[2]);
+	}
+
+	[Fact]
+	public void BacklogHoldsAPlainTextLineOfAnEarlierScene()
+	{
+		var screens = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), "wait 3\nclick NewGame\nwait 3\nhold LeftControl\nwait 5\nrelease LeftControl\nwait 1\nclick Choice(Clone)\nwait 1\nclick ClickCatcher\nwait 1\nclick ClickCatcher\nwait 4\n"
+			+ "key F11\nwait 1\nclick Button1\nwait 3\nclick Continue\nwait 4\nkey F6\nwait 2\nscreen\n"));
+		Assert.Contains("Text \"窓の外で小鳥が鳴いている。\"", screens[0]);
+		Assert.Contains("Text \"公園に着いたね。\"", screens[0]);
 	}
 
 	[Fact]

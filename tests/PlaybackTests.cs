@@ -151,6 +151,7 @@ public class PlaybackTests
 		Assert.Null(Line(s[20], "TextWindow"));                                 // textWindowHidden=true
 		Assert.Equal("BGM", Line(s[21], "BGM"));
 		Assert.EndsWith("/Assets/op.mp4 playing", Line(s[22], "SceneStage 4"));
+		Assert.DoesNotContain("scale=", Line(s[22], "Stage0Image"));          // the image that scale_out shrank
 		Assert.Equal("BGM clip=bgm01 volume=0.63 stopped", Line(s[23], "BGM"));
 		Assert.Equal("Text \"帰る\"", Line(s[23], "Text \"帰る\""));
 		Assert.Equal("Text \"（日が暮れるまでここにいよう）\"", Line(s[24], "Text"));

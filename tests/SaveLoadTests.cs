@@ -13,6 +13,7 @@ using Xunit;
 public class SaveLoadTests
 {
 	const string NEW_GAME = "wait 2\nclick NewGame\nwait 2\n";
+	const string TO_CHOICE = "hold LeftControl\nwait 3\nrelease LeftControl\n";
 	const string NEXT_LINE = "click ClickCatcher\nwait 0.5\nclick ClickCatcher\nwait 0.5\n";
 	const string LINE1 = "Text \"おはよう。今日はいい天気だね。\"";
 	const string LINE2 = "Text \"窓の外で小鳥が鳴いている。\"";
@@ -59,24 +60,26 @@ public class SaveLoadTests
 		Assert.Contains(LINE1, s[0]);
 	}
 
-	// Returning to the title with and without its confirmation, and quitting, each add to A.dat; a bonus replay
-	// adds nothing.
+	// Returning to the title with and without its confirmation, a goto to another scene and quitting each add to
+	// A.dat; a bonus replay adds nothing.
 	[Fact]
-	public void AutoSaveOnTheReturnToTheTitleAndOnQuitButNotInABonusReplay()
+	public void AutoSaveOnTheReturnToTheTitleAGotoAndQuitButNotInABonusReplay()
 	{
 		var save = PlayerRun.NewSaveFolder();
-		PlayerRun.Run(save, NEW_GAME + NEXT_LINE + "key F11\nwait 1\nclick Toggle\nclick Button1\nwait 2\n"
-			+ NEW_GAME + "key F11\nwait 2\n" + NEW_GAME + NEXT_LINE + "quit\nwait 1\nclick Button1\nwait 2\n");
-		var s = Screens(PlayerRun.Run(save, "wait 2\nclick Load\nwait 2\n" + Repeat("click NextPage\n", 7) + "wait 1\nscreen\n"));
+		PlayerRun.Run(save, NEW_GAME + NEXT_LINE + "key F11\nwait 1\nclick Toggle\nclick Button1\nwait 2\n" + NEW_GAME + "key F11\nwait 2\n"
+			+ NEW_GAME + TO_CHOICE + "click Choice(Clone)\nwait 1\nclick ClickCatcher\nwait 3\nquit\nwait 1\nclick Button1\nwait 2\n");
+		var s = Screens(PlayerRun.Run(save, "wait 2\nclick Load\nwait 1.5\n" + Repeat("click NextPage\n", 7) + "wait 1\nscreen\n"));
 		Assert.Contains("Text \"A\"", s[0].Substring(s[0].IndexOf("[on]")));
-		Assert.Contains(CAPTION2, Slot(s[0], 0));
-		Assert.Contains(CAPTION1, Slot(s[0], 1));
-		Assert.Contains(CAPTION2, Slot(s[0], 2));
-		Assert.DoesNotContain("Caption \"", Slot(s[0], 3));
+		Assert.Contains("Title \"s02\"", Slot(s[0], 0));
+		Assert.Contains("Caption \"公園に着いたね。\"", Slot(s[0], 0));
+		Assert.Contains("Caption \"（公園に行こう）\"", Slot(s[0], 1));
+		Assert.Contains(CAPTION1, Slot(s[0], 2));
+		Assert.Contains(CAPTION2, Slot(s[0], 3));
+		Assert.DoesNotContain("Caption \"", Slot(s[0], 4));
 
 		save = PlayerRun.NewSaveFolder();
 		Assert.True(FileTool.WriteString(null, Path.Combine(save, "anyInfos.dat"), Settings.BASE_KEY, "{\"sceneInfoList\": {\"passedScenes\": [\"s02\"]}}"));
-		s = Screens(PlayerRun.Run(save, "wait 2\nclick Bonus\nwait 2\nclick Scene\nwait 1\nclick Icon1\nwait 4\nscreen\nquit\nwait 1\nclick Button1\nwait 2\n"));
+		s = Screens(PlayerRun.Run(save, "wait 2\nclick Bonus\nwait 2\nclick Scene\nwait 1\nclick Icon1\nwait 3\nscreen\nquit\nwait 1\nclick Button1\nwait 2\n"));
 		Assert.Contains("Text \"シーン回想\"", s[0]);
 		Assert.False(File.Exists(Path.Combine(save, "A.dat")));
 	}
@@ -132,21 +135,36 @@ public class SaveLoadTests
 		Assert.Contains("hina01/normal image=normal", s[1]);
 		Assert.Contains("Name \"ひな\"", s[1]);
 		Assert.Contains(LINE1, s[1]);
+
+		// Saved on quitting after chr_delete: the character stays off the stage.
+		save = PlayerRun.NewSaveFolder();
+		PlayerRun.Run(save, NEW_GAME + TO_CHOICE + "quit\nwait 1\nclick Button1\nwait 2\n");
+		s = Screens(PlayerRun.Run(save, "wait 2\nclick Continue\nwait 2\nscreen\n"));
+		Assert.Contains("Text \"（さて、どうしようかな）\"", s[0]);
+		Assert.DoesNotContain("hina01", s[0]);
 	}
 
+	// A second start rewrites anyInfos.dat (a page change) and keeps what the first one wrote.
 	[Fact]
 	public void ReadRecordsAndTheSavePageAreKeptInAnyInfos()
 	{
 		var save = PlayerRun.NewSaveFolder();
-		PlayerRun.Run(save, NEW_GAME + NEXT_LINE + "key F9\nwait 2\nclick NextPage\nclick NextPage\nwait 0.5\nclick Return\nwait 2\nkey F11\nwait 1\nclick Button1\nwait 2\n");
-		var json = FileTool.ReadString(Path.Combine(save, "anyInfos.dat"), Settings.BASE_KEY);
-		Assert.Contains("\"currentFileId\":2", json);
-		Assert.Contains("\"bgm01\"", json);
-		Assert.Contains("\"s01\":[\"t02\"]", json);
+		PlayerRun.Run(save, NEW_GAME + TO_CHOICE + "click Choice(Clone)\nhold LeftControl\nwait 5\nrelease LeftControl\nclick Choice(Clone)\nwait 1\n"
+			+ "key F9\nwait 1.5\nclick NextPage\nclick NextPage\nwait 0.5\nclick Return\nwait 1.5\nkey F11\nwait 1\nclick Button1\nwait 2\n");
+		var path = Path.Combine(save, "anyInfos.dat");
+		var json = FileTool.ReadString(path, Settings.BASE_KEY);
+		Assert.Contains("\"currentFileId\":2,", json);
 
-		var s = Screens(PlayerRun.Run(save, NEW_GAME + "screen\nkey F9\nwait 2\nscreen\n"));
+		var s = Screens(PlayerRun.Run(save, NEW_GAME + "screen\nkey F9\nwait 1.5\nscreen\nclick PrevPage\nwait 0.5\nclick Return\nwait 1.5\n"));
 		Assert.Contains(LINE1 + " color=FFFF00FF", s[0]);
 		Assert.Contains("Text \"3\"", s[1].Substring(s[1].IndexOf("[on]")));
+		json = FileTool.ReadString(path, Settings.BASE_KEY);
+		Assert.Contains("\"currentFileId\":1,", json);
+		Assert.Contains("\"passedScenes\":[\"s01\"]", json);
+		Assert.Contains("\"choices\":{\"walk\":1,\"stay\":1}", json);
+		Assert.Contains("\"listened\":[\"menu_bgm\",\"bgm01\"", json);
+		Assert.Contains("\"hina_ev1\"", json);
+		Assert.Contains("\"s02\":[", json);
 	}
 
 	// Nothing changed since a quick save or a slot save: F3 does nothing.

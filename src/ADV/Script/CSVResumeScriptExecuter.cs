@@ -167,6 +167,25 @@ namespace ADV.Script {
 		}
 
 		/// <summary>
+		/// ChrAnim
+		/// </summary>
+		public override bool ChrAnim( CSVScriptRunner runner, CSVScriptCommand command ) {
+			ResumeChrDataWithTargetLabel( command.targetLabel ).SetAnimation( command );
+			return true;
+		}
+
+		/// <summary>
+		/// ChrDelete
+		/// </summary>
+		public override bool ChrDelete( CSVScriptRunner runner, CSVScriptCommand command ) {
+			// A deleted character is not put back on the stage.
+			if( _chrDataDict != null ) {
+				_chrDataDict.Remove( command.targetLabel );
+			}
+			return true;
+		}
+
+		/// <summary>
 		/// ChrPat
 		/// </summary>
 		public override bool ChrPat( CSVScriptRunner runner, CSVScriptCommand command ) {

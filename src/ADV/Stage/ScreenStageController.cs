@@ -426,6 +426,8 @@ namespace ADV.Stage
 
 			_nextStgCtrl.isHidden = false;
 			_nextStgCtrl.SetStage(nextStage);
+			// A scale_out leaves its image at scale 0; the next stage on that image starts whole.
+			_nextStgCtrl.image.transform.localScale = new Vector3(1f, 1f, 1f);
 
 			#region 遷移作成
 			StageTransition transition = null;
