@@ -160,13 +160,13 @@ public class SavePageInfo
         long autoFileId = acc.IntForKey(JSON_KEY_AUTOLOAD_FILE_ID, -1);
         long autoDataIndex = acc.IntForKey(JSON_KEY_AUTOLOAD_DATA_INDEX, -1);
 
-        // currentFileId チェック (quick:-1, auto:-2 も可)
+        // currentFileId チェック
         // ... intの範囲外なら、0:first page
         if (currentFileId < SaveInfoList.AUTO_SAVE_FILE_ID || currentFileId >= int.MaxValue) {
             currentFileId = 0;
         }
 
-        // autoFileId チェック (quick:-1, auto:-2 も可)
+        // autoFileId チェック
         // ... オートローダファイルIDが無効ならば、dataIndexも無効
         if (autoFileId < SaveInfoList.AUTO_SAVE_FILE_ID || autoFileId >= scheme.savePageCount ||
             autoDataIndex < 0 || autoDataIndex >= scheme.saveDataCount) {
