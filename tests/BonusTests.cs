@@ -1,3 +1,4 @@
+using static PlayerRun;
 using System;
 using System.IO;
 using ADV;
@@ -20,20 +21,6 @@ public class BonusTests
 		return save;
 	}
 
-	static string[] Screens(string output)
-	{
-		return output.Split(new[] { "EventSystem\n" }, StringSplitOptions.RemoveEmptyEntries);
-	}
-
-	/// <summary>The first line of the screen for the object of that name, or null.</summary>
-	static string Line(string screen, string name)
-	{
-		foreach (var line in screen.Split('\n')) {
-			var text = line.Trim();
-			if (text == name || text.StartsWith(name + " ")) return text;
-		}
-		return null;
-	}
 
 	// A seen key that the picture groups no longer hold comes first: the seen picture after it still counts.
 	[Fact]

@@ -1,3 +1,4 @@
+using static PlayerRun;
 using ADV.Data;
 using MyGame;
 using Xunit;
@@ -9,11 +10,6 @@ using Xunit;
 [Collection("Player")]
 public class ConfigTests
 {
-	static string[] Screens(string output)
-	{
-		return output.Split(new[] { "EventSystem\n" }, System.StringSplitOptions.RemoveEmptyEntries);
-	}
-
 	[Fact]
 	public void ConfigurationIsKeptOnLeavingAndReadBackAtTheNextStart()
 	{

@@ -1,6 +1,3 @@
-using System;
-using System.Diagnostics;
-using System.IO;
 using Xunit;
 
 /// <summary>
@@ -10,25 +7,10 @@ using Xunit;
 [Collection("Player")]
 public class DebugStartTests
 {
-    static readonly string Root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
-
     static string RunStage(string id, string commands, out string log)
     {
-        var exe = Path.Combine(Root, "stubs/Player/bin/Debug/net48/Player.exe");
-        var args = "\"" + exe + "\" --data \"" + Path.Combine(Root, "Assets") + "\" --save \"" + PlayerRun.NewSaveFolder() + "\" --stage " + id;
-        var info = new ProcessStartInfo("mono", args) {
-            RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
-            UseShellExecute = false, WorkingDirectory = Root,
-        };
-        using (var p = Process.Start(info)) {
-            var err = p.StandardError.ReadToEndAsync();
-            p.StandardInput.Write(commands);
-            p.StandardInput.Close();
-            var output = p.StandardOutput.ReadToEnd();
-            Assert.True(p.WaitForExit(60000), "the program did not end");
-            log = err.Result;
-            return output;
-        }
+        int exitCode;
+        return PlayerRun.Run(PlayerRun.NewSaveFolder(), commands, out log, out exitCode, "--stage " + id);
     }
 
     [Theory]

@@ -23,7 +23,6 @@ using Xunit;
 /// The library's calls that the game does not make (J17), in this process. In AdvTests' collection (xunit's name for
 /// it): the engine stand-in's state is global and these capture the log too, so they run one after another.
 /// </summary>
-[Collection("Test collection for AdvTests")]
 public class LibraryTests
 {
     static readonly string Assets = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../Assets"));

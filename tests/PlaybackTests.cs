@@ -1,3 +1,4 @@
+using static PlayerRun;
 using System;
 using System.IO;
 using ADV.Anim;
@@ -10,7 +11,6 @@ using Xunit;
 /// The script table's rules that playback rests on: where a jump lands, the key a chr_pat row asks for, rows refused.
 /// In AdvTests' collection (xunit's name for it), as both parse scripts and capture the log at the same time.
 /// </summary>
-[Collection("Test collection for AdvTests")]
 public class PlaybackRuleTests
 {
 	class Getter : IResourceGetter
@@ -88,21 +88,6 @@ public class PlaybackRuleTests
 [Collection("Player")]
 public class PlaybackTests
 {
-	static string[] Screens(string output)
-	{
-		return output.Split(new[] { "EventSystem\n" }, StringSplitOptions.RemoveEmptyEntries);
-	}
-
-	/// <summary>The first line of the screen for the object of that name, or null.</summary>
-	static string Line(string screen, string name)
-	{
-		foreach (var line in screen.Split('\n')) {
-			var text = line.Trim();
-			if (text == name || text.StartsWith(name + " ")) return text;
-		}
-		return null;
-	}
-
 	const string NEW_GAME = "wait 3\nclick NewGame\nwait 2.5\n";
 
 	// tests/playback.txt, the input kept for the README start command; its comments name what each screen shows.
@@ -200,9 +185,9 @@ public class PlaybackTests
 	public void TheSwitchFollowsTheChosenOption()
 	{
 		var s = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), NEW_GAME
-			+ "hold LeftControl\nwait 1.5\nrelease LeftControl\nclick Choice(Clone)\nwait 0.5\nscreen\n"
-			+ "hold LeftControl\nwait 5\nrelease LeftControl\nclick Choice(Clone)\nwait 0.5\nscreen\n"));
-		Assert.Equal("Text \"（公園に行こう）\"", Line(s[0], "Text"));
-		Assert.Equal("Text \"（日が暮れるまでここにいよう）\"", Line(s[1], "Text"));
+			+ "hold LeftControl\nwait 1.5\nrelease LeftControl\nclick 家にいる\nwait 0.5\nscreen\n"
+			+ "hold LeftControl\nwait 5\nrelease LeftControl\nclick 帰る\nwait 0.5\nscreen\n"));
+		Assert.Equal("Text \"（やっぱり公園に行こう）\"", Line(s[0], "Text"));
+		Assert.Equal("Text \"（そろそろ帰ろう）\"", Line(s[1], "Text"));
 	}
 }

@@ -3,6 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
+// The engine's state is global and the program's runs share the Bundles folder: the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// Runs the program as README starts it (the Player with the project's start), in a process of its own because the
 /// engine's state is global, feeding it commands and returning what it printed.
@@ -19,10 +22,10 @@ public static class PlayerRun
 	}
 
 	/// <summary>The screen output of the commands; stderr (the log) goes to log.</summary>
-	public static string Run(string saveDir, string commands, out string log, out int exitCode)
+	public static string Run(string saveDir, string commands, out string log, out int exitCode, string options = "")
 	{
 		var exe = Path.Combine(Root, "stubs/Player/bin/Debug/net48/Player.exe");
-		var info = new ProcessStartInfo("mono", "\"" + exe + "\" --data \"" + Path.Combine(Root, "Assets") + "\" --save \"" + saveDir + "\"") {
+		var info = new ProcessStartInfo("mono", "\"" + exe + "\" --data \"" + Path.Combine(Root, "Assets") + "\" --save \"" + saveDir + "\" " + options) {
 			RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true,
 			UseShellExecute = false, WorkingDirectory = Root,
 		};
@@ -45,5 +48,21 @@ public static class PlayerRun
 		var output = Run(saveDir, commands, out log, out exitCode);
 		Assert.DoesNotContain("Exception", log);
 		return output;
+	}
+
+	/// <summary>The output of each `screen` command (each starts with the EventSystem root).</summary>
+	public static string[] Screens(string output)
+	{
+		return output.Split(new[] { "EventSystem\n" }, StringSplitOptions.RemoveEmptyEntries);
+	}
+
+	/// <summary>The first line of the screen for the object of that name, or null.</summary>
+	public static string Line(string screen, string name)
+	{
+		foreach (var line in screen.Split('\n')) {
+			var text = line.Trim();
+			if (text == name || text.StartsWith(name + " ")) return text;
+		}
+		return null;
 	}
 }

@@ -1,3 +1,4 @@
+using static PlayerRun;
 using System;
 using System.IO;
 using ADV;
@@ -19,11 +20,6 @@ public class SaveLoadTests
 	const string LINE2 = "Text \"窓の外で小鳥が鳴いている。\"";
 	const string CAPTION1 = "Caption \"おはよう。今日はいい天気だね。\"";
 	const string CAPTION2 = "Caption \"窓の外で小鳥が鳴いている。\"";
-
-	static string[] Screens(string output)
-	{
-		return output.Split(new[] { "EventSystem\n" }, StringSplitOptions.RemoveEmptyEntries);
-	}
 
 	/// <summary>The screen lines of the slot at index (0 = the first) of the shown page.</summary>
 	static string Slot(string screen, int index)

@@ -1701,6 +1701,7 @@ namespace ADV
             if (_prefs.isModified) {
                 _settings.SaveGamePreferences();
             }
+            _settings.SaveAnyInfosIfNeeded();
             _overlay.StopLoading();
             _quittable = true;
             Application.Quit();

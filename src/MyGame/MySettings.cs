@@ -80,6 +80,25 @@ namespace MyGame
             return Regex.IsMatch(key, "^[a-z]+_(ev|hev)[0-9]+") ? ResourceType.EventBG : ResourceType.Background;
         }
 
+        /// <summary>
+        /// The speed ratio maps onto the delay of each character, from MAX_TEXT_APPEAR_SECOND (ratio 0) to none
+        /// (ratio 1, shown at once as the text window does with 1000 a second): the default ratio 0.86 gives
+        /// INIT_TEXT_APPEAR_SECOND.
+        /// </summary>
+        public override float CalclateTextAppearsCharCountInSecond(float speedRatio, out float charAppearTime)
+        {
+            charAppearTime = MyGamePreferences.MAX_TEXT_APPEAR_SECOND * (1f - speedRatio);
+            return charAppearTime > 0f ? 1f / charAppearTime : 1000f;
+        }
+
+        /// <summary>
+        /// The auto-mode wait ratio maps onto 0 to MAX_TEXT_WAIT_SECOND_ON_AUTOMODE seconds.
+        /// </summary>
+        public override float CalclateTextWaitTime(float waitTimeRatio)
+        {
+            return MyGamePreferences.MAX_TEXT_WAIT_SECOND_ON_AUTOMODE * waitTimeRatio;
+        }
+
         protected override InitData CreateInitData()
         {
             return new MyInitData();

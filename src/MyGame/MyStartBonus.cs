@@ -43,9 +43,7 @@ namespace MyGame
             Set(stage, "_charaButtonsCtrl", chara);
 
             MenuButton(t, "Return", "PopScene", null);
-            var change = Node("ChangeButtons", t).AddComponent<ExternalStageChangeButtons>();
-            Set(change, "_systemButton", MenuButton(change.transform, "ChangeSystem", null, null));
-            Set(change, "_titleButton", MenuButton(change.transform, "ChangeTitle", null, null));
+            ChangeButtons(t, "System", "Title");
 
             var overlay = Node("Overlay", t, typeof(Image), typeof(VideoPlayer), typeof(EventTrigger)).AddComponent<BonusOverlayController>();
             Set(overlay, "_videoPlayer", overlay.GetComponent<VideoPlayer>());

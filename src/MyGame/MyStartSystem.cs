@@ -23,13 +23,7 @@ namespace MyGame
         {
             var stage = MenuStage<SystemStage>(settings, "system");
             var t = stage.transform;
-            var change = Node("ChangeButtons", t).AddComponent<ExternalStageChangeButtons>();
-            Set(change, "_saveButton", MenuButton(change.transform, "ChangeSave", null, null));
-            Set(change, "_loadButton", MenuButton(change.transform, "ChangeLoad", null, null));
-            Set(change, "_systemButton", MenuButton(change.transform, "ChangeSystem", null, null));
-            Set(change, "_titleButton", MenuButton(change.transform, "ChangeTitle", null, null));
-            Set(change, "_exitButton", MenuButton(change.transform, "ChangeExit", null, null));
-            Set(stage, "_externalStageChangeButtons", change);
+            Set(stage, "_externalStageChangeButtons", ChangeButtons(t, "Save", "Load", "System", "Title", "Exit"));
 
             // The tabs are the SheetChanger's children; the sheets start inactive, as SystemStage asks.
             var tabs = Node("Tabs", t).AddComponent<SheetChanger>();

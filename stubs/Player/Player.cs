@@ -3,8 +3,9 @@
 // standard input, one a line, stepping frames between them:
 //   frames N | wait SECONDS | key NAME | hold NAME | release NAME | mouse N | wheel 1 | wheel -1
 //   click PATH | rclick PATH | hover PATH | hover | set PATH VALUE | screen | quit
-// PATH is an object's name (the first active one, depth-first) or the names from its root joined by '/'. Lines that
-// start with '#' and blank lines are skipped. Tests drive the program the same way through Setup and Run.
+// PATH is an object's name or the text its button shows (the first active one, depth-first), or the names from its
+// root joined by '/'. Lines that start with '#' and blank lines are skipped. Tests drive the program the same way
+// through Setup and Run.
 //   mono stubs/Player/bin/Debug/net48/Player.exe [--data DIR] [--save DIR] [--stage ID]
 // --stage ID opens that one menu stage alone (MyGame.MyStart.BuildStage), as the editor opens its scene: no Adventure.
 using System;
@@ -160,12 +161,19 @@ public class Player
 	static GameObject FindByName(Transform t, string name)
 	{
 		if (!t.gameObject.activeInHierarchy) return null;
-		if (t.name == name) return t.gameObject;
+		if (t.name == name || Label(t) == name) return t.gameObject;
 		foreach (Transform child in t) {
 			var go = FindByName(child, name);
 			if (go != null) return go;
 		}
 		return null;
+	}
+
+	/// <summary>The text that a button or toggle shows, so that one can be clicked by what it says.</summary>
+	static string Label(Transform t)
+	{
+		var text = t.GetComponent<Selectable>() == null ? null : t.GetComponentInChildren<Text>();
+		return text == null ? null : text.text;
 	}
 
 	static GameObject FindByPath(Transform t, string[] names, int i)

@@ -126,7 +126,10 @@ namespace UnityEngine
 			Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file)));
 			var paths = Directory.GetFiles(folder, "*", SearchOption.AllDirectories);
 			Array.Sort(paths, StringComparer.Ordinal);
-			using (var archive = new ZipArchive(File.Create(file), ZipArchiveMode.Create)) {
+			// Written beside the bundle and moved over it whole, so that a program reading it meanwhile sees the old
+			// one or the new one.
+			var temp = file + "." + Guid.NewGuid().ToString("N");
+			using (var archive = new ZipArchive(File.Create(temp), ZipArchiveMode.Create)) {
 				foreach (var path in paths) {
 					var name = path.Substring(folder.Length + 1).Replace('\\', '/');
 					using (var to = archive.CreateEntry(name).Open())
@@ -135,6 +138,8 @@ namespace UnityEngine
 					}
 				}
 			}
+			if (File.Exists(file)) File.Replace(temp, file, null);
+			else File.Move(temp, file);
 		}
 
 		/// <summary>Reads the archive on the next frame; the stream stays the caller's. A stream that is not a zip
