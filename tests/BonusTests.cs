@@ -55,11 +55,11 @@ public class BonusTests
 		Assert.EndsWith("image=s03 (disabled)", Line(s[0], "Icon2"));
 
 		string feed = "";
-		for (int i = 0; i < 6; i++) {
+		for (int i = 0; i < 3; i++) {
 			feed += "click ClickCatcher\nwait 1.5\nscreen\n";
 		}
 		s = Screens(PlayerRun.Run(SaveFolder(PASSED.Replace("{0}", "\"s02\", \"s03\"").Replace("{1}", "2")),
-			OPEN_BONUS + "click Scene\nwait 1\nclick Icon2\nwait 4\nscreen\n" + feed));
+			OPEN_BONUS + "click Scene\nwait 1\nclick Icon2\nwait 3\nscreen\n" + feed));
 		Assert.Contains("Text \"シーン回想\"", s[0]);
 		foreach (var button in new[] { "Save", "Load", "QuickSave", "QuickLoad", "PreviousChoose" }) {
 			Assert.EndsWith("(disabled)", Line(s[0], button));
@@ -70,7 +70,7 @@ public class BonusTests
 		Assert.NotNull(Line(s[s.Length - 1], "SceneSheet"));
 
 		s = Screens(PlayerRun.Run(SaveFolder(PASSED.Replace("{0}", "\"s02\", \"s03\"").Replace("{1}", "5")),
-			OPEN_BONUS + "click Scene\nwait 1\nclick Icon2\nwait 4\nclick ClickCatcher\nwait 1.5\nclick ClickCatcher\nwait 1.5\nscreen\n"
+			OPEN_BONUS + "click Scene\nwait 1\nclick Icon2\nwait 3\nclick ClickCatcher\nwait 1.5\nscreen\n"
 			+ "click Choice(Clone)\nwait 1\n" + feed));
 		var choices = Array.FindAll(s[0].Split('\n'), x => x.Trim().StartsWith("Choice(Clone)"));
 		Assert.Equal(3, choices.Length);

@@ -27,7 +27,7 @@ public class ConfigTests
 	[Fact]
 	public void BacklogShowsTheLinesJumpsBackAndReplaysAVoice()
 	{
-		var screens = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), "wait 3\nclick NewGame\nwait 3\nclick ClickCatcher\nwait 1\nclick ClickCatcher\nwait 1\nclick ClickCatcher\nwait 1\nclick ClickCatcher\nwait 2\nkey F6\nwait 2\nclick Voice\nframes 3\nscreen\nclick 0\nwait 1\nscreen\nclick Button1\nwait 3\nscreen\n"));
+		var screens = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), "wait 3\nclick NewGame\nwait 3\nclick ClickCatcher\nwait 1.5\nclick ClickCatcher\nwait 2\nkey F6\nwait 2\nclick Voice\nframes 3\nscreen\nclick 0\nwait 1\nscreen\nclick Button1\nwait 3\nscreen\n"));
 		Assert.Contains("Text \"窓の外で小鳥が鳴いている。\"", screens[0]);
 		Assert.Contains("Voice clip=hina_002 volume=0.72 playing", screens[0]);
 		Assert.Contains("Message \"この場面に戻りますか？\"", screens[1]);
@@ -49,7 +49,7 @@ public class ConfigTests
 	[Fact]
 	public void BacklogHoldsAPlainTextLineOfAnEarlierScene()
 	{
-		var screens = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), "wait 3\nclick NewGame\nwait 3\nhold LeftControl\nwait 5\nrelease LeftControl\nwait 1\nclick Choice(Clone)\nwait 1\nclick ClickCatcher\nwait 1\nclick ClickCatcher\nwait 4\n"
+		var screens = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), "wait 3\nclick NewGame\nwait 3\nhold LeftControl\nwait 5\nrelease LeftControl\nwait 1\nclick Choice(Clone)\nwait 1.5\nclick ClickCatcher\nwait 4\n"
 			+ "key F11\nwait 1\nclick Button1\nwait 3\nclick Continue\nwait 4\nkey F6\nwait 2\nscreen\n"));
 		Assert.Contains("Text \"窓の外で小鳥が鳴いている。\"", screens[0]);
 		Assert.Contains("Text \"公園に着いたね。\"", screens[0]);

@@ -88,7 +88,7 @@ public class PlaybackRuleTests
 [Collection("Player")]
 public class PlaybackTests
 {
-	const string NEW_GAME = "wait 3\nclick NewGame\nwait 2.5\n";
+	const string NEW_GAME = "wait 3\nclick NewGame\nwait 3\n";
 
 	// tests/playback.txt, the input kept for the README start command; its comments name what each screen shows.
 	[Fact]
@@ -148,12 +148,12 @@ public class PlaybackTests
 	public void TextFeedsAndModesFollowTheKeysAndButtons()
 	{
 		var s = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), NEW_GAME
-			+ "key Return\nwait 0.2\nkey Return\nwait 0.2\nscreen\n"
+			+ "key Return\nwait 0.2\nscreen\n"
 			+ "click ClickCatcher\nwait 0.2\nwheel -1\nwait 0.2\nscreen\n"
 			+ "key F1\nscreen\n"
 			+ "key Escape\nwait 0.2\nscreen\nkey Backspace\nwait 0.2\nkey Space\nwait 0.2\nscreen\nkey Space\nwait 0.2\n"
 			+ "mouse 1\nwait 0.2\nscreen\nclick ClickCatcher\nwait 0.2\n"
-			+ "key F5\nwait 1.5\nscreen\nmouse 3\nwait 1\nscreen\n"
+			+ "key F5\nwait 0.8\nscreen\nmouse 3\nwait 1\nscreen\n"
 			+ "key F4\nwait 0.5\nscreen\nkey F4\nwait 0.2\n"
 			+ "mouse 4\nwait 0.5\nscreen\nclick Button1\nwait 0.5\n"
 			+ "mouse 2\nwait 1.5\nscreen\nclick Return\nwait 1.5\n"

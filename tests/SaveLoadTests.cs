@@ -13,9 +13,9 @@ using Xunit;
 [Collection("Player")]
 public class SaveLoadTests
 {
-	const string NEW_GAME = "wait 2\nclick NewGame\nwait 2\n";
+	const string NEW_GAME = "wait 2\nclick NewGame\nwait 3\n";
 	const string TO_CHOICE = "hold LeftControl\nwait 3\nrelease LeftControl\n";
-	const string NEXT_LINE = "click ClickCatcher\nwait 0.5\nclick ClickCatcher\nwait 0.5\n";
+	const string NEXT_LINE = "click ClickCatcher\nwait 1.5\n";
 	const string LINE1 = "Text \"おはよう。今日はいい天気だね。\"";
 	const string LINE2 = "Text \"窓の外で小鳥が鳴いている。\"";
 	const string CAPTION1 = "Caption \"おはよう。今日はいい天気だね。\"";
@@ -63,7 +63,7 @@ public class SaveLoadTests
 	{
 		var save = PlayerRun.NewSaveFolder();
 		PlayerRun.Run(save, NEW_GAME + NEXT_LINE + "key F11\nwait 1\nclick Toggle\nclick Button1\nwait 2\n" + NEW_GAME + "key F11\nwait 2\n"
-			+ NEW_GAME + TO_CHOICE + "click Choice(Clone)\nwait 1\nclick ClickCatcher\nwait 3\nquit\nwait 1\nclick Button1\nwait 2\n");
+			+ NEW_GAME + TO_CHOICE + "click Choice(Clone)\nwait 1.5\nclick ClickCatcher\nwait 3\nquit\nwait 1\nclick Button1\nwait 2\n");
 		var s = Screens(PlayerRun.Run(save, "wait 2\nclick Load\nwait 1.5\n" + Repeat("click NextPage\n", 7) + "wait 1\nscreen\n"));
 		Assert.Contains("Text \"A\"", s[0].Substring(s[0].IndexOf("[on]")));
 		Assert.Contains("Title \"s02\"", Slot(s[0], 0));
