@@ -86,7 +86,7 @@ public class AdvTests
             "g2,goto,*"), new Getter(), null, null);
 
         Assert.NotNull(script);
-        // Each row gives the command it names (compared by name: chr_delete carries the id Chr, shared/slips.md S2).
+        // Each row gives the command it names.
         Assert.Equal(new[] { "script", "bgm", "stage_init", "bg", "chr", "chr_pat", "chr_pos", "stage_change", "evbg",
             "chr_anim", "chr_mode", "stage_anim", "anim_wait", "name", "talk", "text", "mono", "choice", "switch", "label",
             "se", "wait", "chr_delete", "goto", "label", "goto" },
