@@ -20,8 +20,7 @@ using VELVEREN.View;
 using Xunit;
 
 /// <summary>
-/// The library's calls that the game does not make (J17), in this process. In AdvTests' collection (xunit's name for
-/// it): the engine stand-in's state is global and these capture the log too, so they run one after another.
+/// The library's calls that the game does not make (J17), in this process.
 /// </summary>
 public class LibraryTests
 {

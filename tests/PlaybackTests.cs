@@ -9,7 +9,6 @@ using Xunit;
 
 /// <summary>
 /// The script table's rules that playback rests on: where a jump lands, the key a chr_pat row asks for, rows refused.
-/// In AdvTests' collection (xunit's name for it), as both parse scripts and capture the log at the same time.
 /// </summary>
 public class PlaybackRuleTests
 {
@@ -90,11 +89,13 @@ public class PlaybackTests
 {
 	const string NEW_GAME = "wait 3\nclick NewGame\nwait 3\n";
 
+	static readonly string PLAYBACK = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../playback.txt"));
+
 	// tests/playback.txt, the input kept for the README start command; its comments name what each screen shows.
 	[Fact]
 	public void BothScenesPlayThroughToTheTitle()
 	{
-		var s = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "../../../playback.txt"))));
+		var s = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), PLAYBACK));
 		Assert.Equal(27, s.Length);
 		Assert.Equal("BGM clip=bgm01 volume=0.63 stopped", Line(s[1], "BGM"));
 		Assert.NotNull(Line(s[1], "Background image=room"));
@@ -142,6 +143,25 @@ public class PlaybackTests
 		Assert.Equal("Text \"（日が暮れるまでここにいよう）\"", Line(s[24], "Text"));
 		Assert.NotNull(Line(s[26], "NewGame"));
 		Assert.Equal("BGM clip=menu_bgm volume=0.63 stopped", Line(s[26], "BGM"));
+	}
+
+	[Fact]
+	public void AGotoStarEndsTheScriptWhereItStands()
+	{
+		var save = PlayerRun.NewSaveFolder();
+		var data = Path.Combine(Path.GetDirectoryName(save), "Assets");
+		var assets = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../Assets"));
+		foreach (var file in Directory.GetFiles(assets, "*", SearchOption.AllDirectories)) {
+			var copy = Path.Combine(data, file.Substring(assets.Length + 1));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			File.Copy(file, copy);
+		}
+		File.AppendAllText(Path.Combine(data, "Bundles/s02/s02.csv"), "t10,mono,（まだ続く）\n");
+		string log;
+		int exitCode;
+		var s = Screens(PlayerRun.Run(save, PLAYBACK, out log, out exitCode, "--data \"" + data + "\""));
+		Assert.DoesNotContain("まだ続く", string.Concat(s));
+		Assert.NotNull(Line(s[26], "NewGame"));
 	}
 
 	[Fact]

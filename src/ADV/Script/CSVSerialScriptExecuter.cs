@@ -110,7 +110,7 @@ public class CSVSerialScriptExecuter : CSVScriptExecuter {
         SaveData sv = _adv.currentSaveData;
         runner.AddAlreadyReadKey(sv, command.indexLabel);
 
-        // "*" ends the current script in place: the scene is marked passed and no load happens.
+        // "*" ends the current script here: the scene is marked passed and no load happens.
         bool isSameScript = (jumpLabel == "*");
         if(!isSameScript) {
             // 同じスクリプト内にラベルがある場合は、その位置へジャンプする
@@ -124,7 +124,10 @@ public class CSVSerialScriptExecuter : CSVScriptExecuter {
         _adv.settings.anyInfos.sceneInfoPool.SetPassed(this.scriptLabel);
         // Returns false after starting a load so the runner waits and runs nothing more from the
         // old script.
-        if(isSameScript) return true;
+        if(isSameScript) {
+            runner.Stop();
+            return true;
+        }
 
         // ロードされていない場合
         _adv.overlay.StartLoading("loading");
