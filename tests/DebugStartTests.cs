@@ -39,4 +39,23 @@ public class DebugStartTests
         Assert.Contains("title(Clone)", screen);
         Assert.DoesNotContain("Exception", log);
     }
+
+    [Fact]
+    public void AStageOpenedAloneChangesToAnotherStageByItsScene()
+    {
+        string log;
+        var screen = RunStage("title", "frames 2\nclick Load\nframes 3\nscreen\n", out log);
+        Assert.StartsWith("EventSystem\nload(Clone)\n", screen);
+        Assert.DoesNotContain("Error", log);
+    }
+
+    [Fact]
+    public void AnExceptionInAScriptIsLoggedAndTheProgramGoesOn()
+    {
+        string log;
+        var screen = RunStage("load", "frames 2\nclick Q\nframes 1\nscreen\n", out log);
+        Assert.Contains("Exception: System.NullReferenceException", log);
+        Assert.Contains("at ADV.Stage.LoadSaveStage.PageSelectorButtonSelected", log);
+        Assert.StartsWith("EventSystem\nload(Clone)\n", screen);
+    }
 }

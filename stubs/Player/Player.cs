@@ -132,6 +132,9 @@ public class Player
 			}
 		} catch (FormatException) {
 			Console.Error.WriteLine("bad argument: " + command);
+		} catch (Exception e) {
+			// As the engine's event system, an exception thrown by a script's listener is logged and the frames go on.
+			Debug.LogException(e);
 		}
 		if (!Application.isQuitting) {
 			for (int i = 0; i < frames; i++) Engine.Step();
