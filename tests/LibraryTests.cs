@@ -423,6 +423,10 @@ public class LibraryTests
         Assert.Equal(0, 0ul.SearchFreeBitIndex());
         Assert.Equal(2, 0xBul.SearchFreeBitIndex());
         Assert.Equal(7, 0x7Ful.SearchFreeBitIndex());
+        Assert.Equal(8, 0xFFul.SearchFreeBitIndex());               // past the low byte: all 64 bits
+        Assert.Equal(9, 0x1FFul.SearchFreeBitIndex());
+        Assert.Equal(32, 0xFFFFFFFFul.SearchFreeBitIndex());
+        Assert.Equal(63, (ulong.MaxValue >> 1).SearchFreeBitIndex());
         Assert.Equal(-1, ulong.MaxValue.SearchFreeBitIndex());
 
         var dict = new Dictionary<string, int> { { "a", 1 }, { "b", 2 } };

@@ -1,15 +1,15 @@
 namespace VELVEREN.System {
 	public static class PrimitiveTool {
         /// <summary>
-        /// Returns the bit index of the lowest zero bit, found by binary search over widths 4, 2
-        /// and 1, or -1 when all bits are set.
+        /// Returns the bit index of the lowest zero bit, found by binary search over widths 32, 16,
+        /// 8, 4, 2 and 1, or -1 when all bits are set.
         /// </summary>
         public static int SearchFreeBitIndex(this ulong value){
             if(value == ulong.MaxValue){
                 return -1;
             }
             
-            int i = 4;
+            int i = 32;
             int posIndex = 0;
             ulong posOpe = (1ul << i) - 1ul;
             
