@@ -133,6 +133,18 @@ public class LibraryTests
         Assert.Equal(7, root.PropertyForKey("m").intValue);
         Assert.Equal(old.Keys, ((Dictionary<string, Property>)told.heard.Single()).Keys);     // told the value it had
 
+        // Every kind tells the value it replaced, from its first change on.
+        var creater = DelegatedPropertyCreater.Creater(told);
+        told.heard.Clear();
+        creater.CreateBoolProperty(true).boolValue = false;
+        creater.CreateDateProperty(new DateTime(5)).dateValue = new DateTime(6);
+        var count = creater.CreateIntProperty(3);
+        count.intValue = 4;
+        count.intValue = 5;
+        creater.CreateRealProperty(0.5).realValue = 1.5;
+        creater.CreateStringProperty("a").stringValue = "b";
+        Assert.Equal(new object[] { true, new DateTime(5), 3L, 4L, 0.5, "a" }, told.heard);
+
         // The default creater makes the tree when none is given; null puts the plain one back.
         PropertyCreater.defaultPropertyCreater = DelegatedPropertyCreater.Creater(veto);
         try {

@@ -140,12 +140,6 @@ namespace VELVEREN.Data {
     
     public class DelegatedBoolProperty : BoolProperty {
         private IPropertyDelegate _dlg;
-        /// <summary>
-        /// Holds what the last SetValue returned, so it is null until the first SetValue and stays
-        /// at the old value when the delegate vetoes; it is passed to the delegate as the previous
-        /// value.
-        /// </summary>
-        private object           _value;
     
         public DelegatedBoolProperty(bool value, IPropertyDelegate dlg)
         : base(value) {
@@ -162,7 +156,7 @@ namespace VELVEREN.Data {
         }
 
         public override void SetValue(bool value) {
-            _value = DelegatedPropertyCreater.SetValue(this, value, _value, base.SetValue, _dlg);       
+            DelegatedPropertyCreater.SetValue(this, value, boolValue, base.SetValue, _dlg);       
         }
     }
     
@@ -190,7 +184,6 @@ namespace VELVEREN.Data {
     
     public class DelegatedDateProperty : DateProperty {
         private IPropertyDelegate _dlg;
-        private object           _value;
     
         public DelegatedDateProperty(DateTime value, IPropertyDelegate dlg)
         : base(value) {
@@ -207,7 +200,7 @@ namespace VELVEREN.Data {
         }
 
         public override void SetValue(DateTime value) {
-            _value = DelegatedPropertyCreater.SetValue(this, value, _value, base.SetValue, _dlg);
+            DelegatedPropertyCreater.SetValue(this, value, dateValue, base.SetValue, _dlg);
         }
     }
     
@@ -235,7 +228,6 @@ namespace VELVEREN.Data {
     
     public class DelegatedIntProperty : IntProperty {
         private IPropertyDelegate _dlg;
-        private object           _value;
     
         public DelegatedIntProperty(long value, IPropertyDelegate dlg)
         : base(value) {
@@ -252,13 +244,12 @@ namespace VELVEREN.Data {
         }
 
         public override void SetValue(long value) {
-            _value = DelegatedPropertyCreater.SetValue(this, value, _value, base.SetValue, _dlg);      
+            DelegatedPropertyCreater.SetValue(this, value, intValue, base.SetValue, _dlg);      
         }
     }
 
     public class DelegatedRealProperty : RealProperty {
         private IPropertyDelegate _dlg;
-        private object           _value;
     
         public DelegatedRealProperty(double value, IPropertyDelegate dlg)
         : base(value) {
@@ -275,13 +266,12 @@ namespace VELVEREN.Data {
         }
 
         public override void SetValue(double value) {
-            _value = DelegatedPropertyCreater.SetValue(this, value, _value, base.SetValue, _dlg);       
+            DelegatedPropertyCreater.SetValue(this, value, realValue, base.SetValue, _dlg);       
         }
     }
 
     public class DelegatedStringProperty : StringProperty {
         private IPropertyDelegate _dlg;
-        private object           _value;
     
         public DelegatedStringProperty(string value, IPropertyDelegate dlg)
         : base(value) {
@@ -298,7 +288,7 @@ namespace VELVEREN.Data {
         }
 
         public override void SetValue(string value) {
-            _value = DelegatedPropertyCreater.SetValue(this, value, _value, base.SetValue, _dlg);
+            DelegatedPropertyCreater.SetValue(this, value, stringValue, base.SetValue, _dlg);
         }
     }
 }
