@@ -165,7 +165,7 @@ public class LibraryTests
         Assert.Equal("plist", acc.StringForKey("title"));
         Assert.Equal(3, acc.IntForKey("count"));
         Assert.Equal(new DateTime(637000000000000000), acc.DateForKey("when").dateTime);
-        Assert.Null(acc.DataForKey("blob", false));                 // Data comes only as bytes, never from JSON
+        Assert.Equal(new byte[] { 0, 1, 2 }, acc.DataForKey("blob", false));    // from its Base64 text
         Assert.True(acc.PushDictionaryForKey("sub"));
         Assert.Equal(1, acc.IntForKey("x"));
         Assert.True(acc.Pop());

@@ -134,8 +134,13 @@ namespace VELVEREN.Data
 			// キーによる内容チェック
 			switch (typeKey)
 			{
+				// "v" is Base64 text, as JSON gives it, or the bytes themselves.
 				case "Data":
-					if (!(obj is byte[]))
+					try
+					{
+						obj = (obj as byte[]) ?? global::System.Convert.FromBase64String((string)obj);
+					}
+					catch (global::System.Exception)
 					{
 						SpecialDictClassifyError(typeKey, typeof(byte[]), key, index);
 						return null;
