@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -86,6 +87,21 @@ public class LibraryTests
         public void PropertyDidChanged(Property property, object value) { heard.Add(value); }
     }
 
+    /// <summary>A property tree as plain values for Assert.Equal: lists, dictionaries and each kind's own value type.</summary>
+    static object Tree(Property p)
+    {
+        switch (p.type) {
+            case Property.Type.Array: return p.properties.Select(Tree).ToList();
+            case Property.Type.Dict: return p.keysAndProperties.ToDictionary(e => e.Key, e => Tree(e.Value));
+            case Property.Type.Bool: return p.boolValue;
+            case Property.Type.Data: return p.dataValue;
+            case Property.Type.Date: return p.dateValue;
+            case Property.Type.Int: return p.intValue;
+            case Property.Type.Real: return p.realValue;
+            default: return p.stringValue;
+        }
+    }
+
     [Fact]
     public void PropertyTreeReadsEveryKindFromJsonAndWritesBack()
     {
@@ -114,6 +130,32 @@ public class LibraryTests
         var array = new ArrayProperty(new Property[] { new IntProperty(5), new RealProperty(2.5), new RealProperty(double.NegativeInfinity) });
         Assert.Equal("[5,2.5,{\"k\":\"Real\",\"v\":\"-Infinity\"}]", array.ToString());
         Assert.True(double.IsNegativeInfinity(Property.FromJson(array.ToString(), null).PropertyAtIndex(2).realValue));
+
+        // Every kind goes out and back as it was, escapes and a decimal-comma culture included.
+        var tree = new DictProperty(new Dictionary<string, Property> {
+            { "say \"hi\"\\", new StringProperty("a \"quoted\" \\ line\nwith / and\t") },
+            { "none", new StringProperty(null) },
+            { "flags", new ArrayProperty(new Property[] { new BoolProperty(true), new BoolProperty(false) }) },
+            { "blob", new DataProperty(new byte[] { 0, 1, 255 }, false) },
+            { "when", new DateProperty(new DateTime(637000000000000000)) },
+            { "n", new IntProperty(-3) },
+            { "reals", new ArrayProperty(new Property[] { new RealProperty(2), new RealProperty(0.1 + 0.2), new RealProperty(double.NaN) }) },
+            { "sub", new DictProperty(new Dictionary<string, Property> { { "x", new IntProperty(1) } }, false) },
+        }, false);
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try {
+            Assert.Equal(Tree(tree), Tree(Property.FromJson(tree.ToString(), null)));
+        } finally {
+            CultureInfo.CurrentCulture = culture;
+        }
+
+        // PropertyTest logs the plist as JSON that reads back to the same tree.
+        var go = new GameObject("PropertyTest");
+        go.AddComponent<PropertyTest>();
+        var log = Log(() => Frames(1));
+        UnityEngine.Object.Destroy(go);
+        Assert.Equal(Tree(root), Tree(Property.FromJson(log, null)));
     }
 
     [Fact]
@@ -158,7 +200,7 @@ public class LibraryTests
     }
 
     [Fact]
-    public void PropertyListAccessorUnwrapsTaggedValuesAndPropertyTestLogsThePlist()
+    public void PropertyListAccessorUnwrapsTaggedValues()
     {
         var acc = new PropertyListAccessor();
         Assert.True(acc.Init(Json.Deserialize(Resources.Load<TextAsset>("plist").text)));
@@ -173,13 +215,6 @@ public class LibraryTests
         Assert.Equal("two", acc.StringAtIndex(1));
         Assert.Equal(-1, acc.RealAtIndex(2, -1));                   // only Data, Date and Dict are unwrapped
         Assert.False(new PropertyListAccessor().Init(Json.Deserialize("{\"a\": 1}")));
-
-        var go = new GameObject("PropertyTest");
-        go.AddComponent<PropertyTest>();
-        var log = Log(() => Frames(1));
-        UnityEngine.Object.Destroy(go);
-        Assert.Contains("\"title\":plist", log);
-        Assert.Contains("{\"k\":\"Real\",\"v\":\"NaN\"}", log);
     }
 
     [Fact]

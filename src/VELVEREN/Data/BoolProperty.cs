@@ -43,8 +43,7 @@ namespace VELVEREN.Data
 			{
 				return;
 			}
-			// Appends "True"/"False" as formatted by bool, not JSON true/false.
-			sb.Append(_value);
+			sb.Append(_value ? "true" : "false");
 		}
 	}
 }

@@ -59,9 +59,9 @@ namespace VELVEREN.Data
 			{
 				return;
 			}
-			// Written as bare Base64, with no tag wrapper, unlike what FromObject expects for
-			// "Data".
-			sb.Append(global::System.Convert.ToBase64String(_value));
+			ToStringHeader(sb);
+			sb.Append('"').Append(global::System.Convert.ToBase64String(_value)).Append('"');
+			ToStringFooter(sb);
 		}
 	}
 }

@@ -43,7 +43,6 @@ namespace VELVEREN.Data
 				return;
 			}
 			ToStringHeader(sb);
-			// Ticks sit inside the quoted "v" value, so the dump writes "v":"<ticks>" as text.
 			sb.Append(_value.Ticks);
 			ToStringFooter(sb);
 		}

@@ -99,10 +99,6 @@ namespace VELVEREN.Data
 			_value[key] = property;
 		}
 
-		/// <summary>
-		/// Keys are written without escaping, and the closing brace of the inner map is not
-		/// appended before the footer.
-		/// </summary>
 		public override void ToString(StringBuilder sb)
 		{
 			if (sb == null)
@@ -120,11 +116,12 @@ namespace VELVEREN.Data
 					sb.Append(',');
 				}
 				sb.Append('"');
-				sb.Append(pair.Key);
+				sb.Append(JSONBuilder.ConvertStringValue(pair.Key));
 				sb.Append("\":");
 				property.ToString(sb);
 				i++;
 			}
+			sb.Append('}');
 			ToStringFooter(sb);
 		}
 	}

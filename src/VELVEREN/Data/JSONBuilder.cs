@@ -316,7 +316,7 @@ namespace VELVEREN.Data {
             return this.AddValueCommon(key, this.AddRealValue);
         }
 
-        string ConvertStringValue(string value) {
+        internal static string ConvertStringValue(string value) {
             if (value == null) {
                 return null;
             }
@@ -342,7 +342,7 @@ namespace VELVEREN.Data {
         }
 
         public bool AddStringValue(string value) {
-            value = this.ConvertStringValue(value);
+            value = ConvertStringValue(value);
             if (value == null) {
                 return false;
             }
@@ -370,7 +370,7 @@ namespace VELVEREN.Data {
         }
 
         public bool AddStringValue(string key, string value) {
-            value = this.ConvertStringValue(value);
+            value = ConvertStringValue(value);
             if (value == null) {
                 if (_verbose) {
                     Debug.LogError("valueがnull");

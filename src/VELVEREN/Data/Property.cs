@@ -157,19 +157,19 @@ namespace VELVEREN.Data
 		}
 
 		/// <summary>
-		/// Special values are written as {"k":"&lt;Type&gt;","v":" … "}, which FromObject reads
-		/// back for Data, Real and String.
+		/// Special values are written as {"k":"&lt;Type&gt;","v": … }, which FromObject reads
+		/// back for Data, Date, Dict, Real and String.
 		/// </summary>
 		protected void ToStringHeader(StringBuilder sb)
 		{
 			sb.Append("{\"k\":\"");
 			sb.Append(type);
-			sb.Append("\",\"v\":\"");
+			sb.Append("\",\"v\":");
 		}
 
 		protected void ToStringFooter(StringBuilder sb)
 		{
-			sb.Append("\"}");
+			sb.Append('}');
 		}
 
 		public override string ToString()

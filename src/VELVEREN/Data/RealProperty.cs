@@ -62,12 +62,17 @@ namespace VELVEREN.Data
 			}
 			else
 			{
-				// Uses the current culture's format, so a decimal comma is possible.
-				sb.Append(_value);
+				// Round-trip digits, invariant culture, and a point so that it reads back as a real.
+				string text = _value.ToString("R", global::System.Globalization.CultureInfo.InvariantCulture);
+				sb.Append(text);
+				if (text.IndexOfAny(new char[] { '.', 'E' }) < 0)
+				{
+					sb.Append(".0");
+				}
 				return;
 			}
 			ToStringHeader(sb);
-			sb.Append(special);
+			sb.Append('"').Append(special).Append('"');
 			ToStringFooter(sb);
 		}
 	}

@@ -44,8 +44,7 @@ namespace VELVEREN.Data
 			}
 			if (_value != null)
 			{
-				// Appended without quotes or escaping.
-				sb.Append(_value);
+				sb.Append('"').Append(JSONBuilder.ConvertStringValue(_value)).Append('"');
 				return;
 			}
 			ToStringHeader(sb);
