@@ -86,7 +86,7 @@ public class BonusTests
 	public void MusicSheetPlaysListenedBgmAndMoviesAndLocksTheRest()
 	{
 		var save = SaveFolder("{\"sceneInfoList\": {\"passedScenes\": [\"s02\"]}, \"bgmInfo\": {\"listened\": [\"menu_bgm\", \"bgm01\"]}}");
-		var s = Screens(PlayerRun.Run(save, OPEN_BONUS + "click Music\nwait 1\nscreen\nclick 日常\nframes 2\nscreen\nset Volume 80\nscreen\n"
+		var s = Screens(PlayerRun.Run(save, OPEN_BONUS + "click Music\nwait 1\nscreen\nclick 日常\nframes 2\nscreen\nset Volume 80\nwait 0.5\nscreen\n"
 			+ "click オープニング\nwait 1\nscreen\nclick Overlay\nwait 1\nclick CG\nwait 1\nscreen\n"));
 		Assert.DoesNotContain("(disabled)", Line(s[0], "日常"));
 		Assert.EndsWith("(disabled)", Line(s[0], "夕暮れ"));
@@ -94,7 +94,7 @@ public class BonusTests
 		Assert.Contains("slider=50", Line(s[0], "Volume"));
 		Assert.EndsWith("clip=bgm01 volume=0.5 playing", Line(s[1], "Audio"));
 		Assert.Equal("BGM", Line(s[1], "BGM"));   // the game's BGM stops meanwhile
-		Assert.Contains("clip=bgm01 volume=0.8", Line(s[2], "Audio"));
+		Assert.EndsWith("clip=bgm01 volume=0.8 playing", Line(s[2], "Audio"));   // looping: past its clip's end
 		Assert.EndsWith("/Assets/op.mp4 playing", Line(s[3], "Overlay"));
 		Assert.Null(Line(s[4], "Overlay"));   // a click ends the movie
 		Assert.Contains("clip=menu_bgm", Line(s[4], "BGM"));

@@ -97,7 +97,7 @@ public class PlaybackTests
 	{
 		var s = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), PLAYBACK));
 		Assert.Equal(27, s.Length);
-		Assert.Equal("BGM clip=bgm01 volume=0.63 stopped", Line(s[1], "BGM"));
+		Assert.Equal("BGM clip=bgm01 volume=0.63 playing", Line(s[1], "BGM"));   // looping: past its clip's end
 		Assert.NotNull(Line(s[1], "Background image=room"));
 		Assert.Equal("A pos=(0,-360)", Line(s[1], "A"));
 		Assert.Equal("hina01/normal image=normal", Line(s[1], "hina01/normal"));
@@ -109,6 +109,7 @@ public class PlaybackTests
 		Assert.Equal("Voice clip=hina_002 volume=0.72 playing", Line(s[3], "Voice"));
 		Assert.Equal("Loop clip=bird volume=0.36 playing", Line(s[3], "Loop"));
 		Assert.Equal("Voice clip=hina_002 volume=0.72 playing", Line(s[4], "Voice"));   // F1
+		Assert.Equal("Loop clip=bird volume=0.36 playing", Line(s[4], "Loop"));   // looping until se Stop
 		Assert.Equal("Loop", Line(s[5], "Loop"));
 		Assert.Contains("color=", Line(s[5], "hina01/smile"));                  // crossFade
 		Assert.Equal("hina01/casual/normal image=normal", Line(s[7], "hina01/casual/normal"));   // chr_mode
@@ -122,10 +123,12 @@ public class PlaybackTests
 		Assert.Null(Line(s[12], "Name"));
 		Assert.NotNull(Line(s[13], "Background image=park"));                  // goto s02
 		Assert.Equal("Text \"公園に着いたね。\"", Line(s[14], "Text"));
+		Assert.Equal("Voice", Line(s[14], "Voice"));                            // a voice stops at its end
 		Assert.Equal("Once clip=bird volume=0.58 playing", Line(s[15], "Once"));
 		Assert.StartsWith("SceneStage 1 pos=(", Line(s[15], "SceneStage 1"));  // vswing, swing
 		Assert.Equal("RawImageStageAnim(Clone) image=blank color=FFCC00FF", Line(s[16], "RawImageStageAnim(Clone) image=blank"));
 		Assert.StartsWith("RawImageStageAnim(Clone) image=cover01", Line(s[16], "RawImageStageAnim(Clone) image=cover01"));
+		Assert.Equal("Once clip=bird volume=0.58 stopped", Line(s[16], "Once"));   // once: stops at its end
 		Assert.NotNull(Line(s[16], "CinemaScopeTop"));
 		Assert.StartsWith("Text scale=", Line(s[16], "Text"));                  // fontScale
 		Assert.NotEqual("TextWindow pos=(0,-360) image=blank", Line(s[16], "TextWindow"));
@@ -138,11 +141,11 @@ public class PlaybackTests
 		Assert.Equal("BGM", Line(s[21], "BGM"));
 		Assert.EndsWith("/Assets/op.mp4 playing", Line(s[22], "SceneStage 4"));
 		Assert.DoesNotContain("scale=", Line(s[22], "Stage0Image"));          // the image that scale_out shrank
-		Assert.Equal("BGM clip=bgm01 volume=0.63 stopped", Line(s[23], "BGM"));
+		Assert.Equal("BGM clip=bgm01 volume=0.63 playing", Line(s[23], "BGM"));
 		Assert.Equal("Text \"帰る\"", Line(s[23], "Text \"帰る\""));
 		Assert.Equal("Text \"（日が暮れるまでここにいよう）\"", Line(s[24], "Text"));
 		Assert.NotNull(Line(s[26], "NewGame"));
-		Assert.Equal("BGM clip=menu_bgm volume=0.63 stopped", Line(s[26], "BGM"));
+		Assert.Equal("BGM clip=menu_bgm volume=0.63 playing", Line(s[26], "BGM"));
 	}
 
 	[Fact]

@@ -85,7 +85,9 @@ namespace MyGame
             volume.maxValue = 100;
             volume.onValueChanged.AddPersistentListener(music, "VolumeSliderValueChanged");
             Set(music, "_volumeSlider", volume);
-            Set(music, "_audioSource", Node("Audio", music.transform).AddComponent<AudioSource>());
+            var audio = Node("Audio", music.transform).AddComponent<AudioSource>();
+            audio.loop = true;
+            Set(music, "_audioSource", audio);
 
             var cell = Node("BonusBGMCell", null, typeof(Image)).AddComponent<BonusBGMCell>();
             ((RectTransform)cell.transform).sizeDelta = new Vector2(600, 60);

@@ -2,7 +2,7 @@
 // RenderTexture, Camera, Material, Graphics, AudioSource, Video.VideoPlayer): not the engine. Nothing is drawn or
 // heard: textures keep their size and pixels (row 0 at the bottom, as the engine's), LoadImage and EncodeToJPG use
 // System.Drawing, a camera renders nothing, a material keeps the values set on it, an audio source plays for its
-// clip's length, and a video player keeps its state.
+// clip's length (a looping one until it is stopped), and a video player keeps its state.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -192,6 +192,7 @@ namespace UnityEngine
 		float m_StartTime;
 
 		public AudioClip clip { get; set; }
+		public bool loop { get; set; }
 
 		public float volume
 		{
@@ -199,10 +200,10 @@ namespace UnityEngine
 			set { m_Volume = Mathf.Clamp(value, 0, 1); }
 		}
 
-		/// <summary>From Play until Stop or the end of the clip.</summary>
+		/// <summary>From Play until Stop or, unless it loops, the end of the clip.</summary>
 		public bool isPlaying
 		{
-			get { return m_Playing && clip != null && Time.time - m_StartTime < clip.length; }
+			get { return m_Playing && clip != null && (loop || Time.time - m_StartTime < clip.length); }
 		}
 
 		public void Play()
