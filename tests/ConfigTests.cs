@@ -69,6 +69,8 @@ public class ConfigTests
 	{
 		var screens = Screens(PlayerRun.Run(PlayerRun.NewSaveFolder(), "wait 3\nclick NewGame\nwait 3\nhover Log\nframes 2\nscreen\nhover\nkey F5\nframes 10\nscreen\n"));
 		Assert.Contains("Text \"履歴を見る\"", screens[0]);
+		// 8 above the 160x40 button at (640,0) and pulled left to end at the screen's right edge: inside 1280x720
+		Assert.Equal("TooltipView(Clone) pos=(597,43)", Line(screens[0], "TooltipView(Clone)"));
 		Assert.DoesNotContain("TooltipView", screens[1]);
 		Assert.Contains("Text \"オート\"", screens[1]);
 	}
