@@ -192,9 +192,13 @@ public class PlaybackTests
 		Assert.Null(Line(s[5], "TextWindow"));                                  // Space shows it, a right click hides it
 		Assert.Equal("Text \"着替えてきたよ。\"", Line(s[6], "Text"));            // a left click shows it; F5 goes on alone
 		Assert.Equal("Text \"オート\"", Line(s[6], "Text \"オート\""));
+		Assert.Equal("Auto image=blank color=999999FF", Line(s[6], "Auto"));
 		Assert.Null(Line(s[7], "NotificationView(Clone)"));                     // mouse 3 ends auto mode
+		Assert.Equal("Auto image=blank", Line(s[7], "Auto"));
 		Assert.Equal("Text \"スキップ\"", Line(s[8], "Text \"スキップ\""));       // F4: the unread line stays
 		Assert.Equal("Text \"着替えてきたよ。\"", Line(s[8], "Text"));
+		Assert.Equal("Skip image=blank color=999999FF", Line(s[8], "Skip"));
+		Assert.Equal("Skip image=blank", Line(s[9], "Skip"));                   // F4 again
 		Assert.Equal("Message \"前の選択肢がありません\"", Line(s[9], "Message"));   // mouse 4
 		Assert.NotNull(Line(s[10], "system(Clone)"));                           // mouse 2
 		Assert.Equal("Text \"公園に行く\"", Line(s[11], "Text \"公園に行く\""));   // Ctrl held
