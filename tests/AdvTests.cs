@@ -104,7 +104,7 @@ public class AdvTests
     [Theory]
     [InlineData(",wait,abc", "時間 abc が数値ではない")]
     [InlineData(",bgm,b,9", "切り替え時間が不当")]
-    [InlineData(",dance,x", "danceは有効なコマンドではない")]
+    [InlineData(",dance,x", "エラー:行4 danceは有効なコマンドではない")]
     [InlineData(",text,x", "インデックスラベルがない")]
     [InlineData("t,talk,x", "名前の指定前に使用することはできない")]
     [InlineData(",name,nobody", "名前ラベルnobodyは無効")]

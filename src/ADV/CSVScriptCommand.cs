@@ -382,12 +382,9 @@ public static void AddCreatingError(string text, CSVScript.BuildInfo buildInfo)
 	AddCreatingError(text, buildInfo, -1);
 }
 
-/// <summary>
-/// Unlike the overload that takes buildInfo, this prints rowIndex as given, without adding 1.
-/// </summary>
 public static void AddCreatingError(string text, int rowIndex)
 {
-	Debug.LogErrorFormat("エラー:行{0} {1}", rowIndex, text);
+	Debug.LogErrorFormat("エラー:行{0} {1}", rowIndex + 1, text);
 }
 
 public static void AddColumnCountError(CSVScript.BuildInfo buildInfo)
