@@ -110,10 +110,15 @@ public class SaveLoadTests
 		Assert.DoesNotContain("load(Clone)", s[9]);
 		Assert.Contains("title(Clone)", s[10]);
 
-		s = Screens(PlayerRun.Run(save, "wait 2\nkey F9\nwait 2\nscreen\nclick SaveInfoView(Clone)\nwait 0.5\nclick Execute\nwait 2\nscreen\n"));
+		// A page change leaves nothing chosen: Execute does nothing there.
+		s = Screens(PlayerRun.Run(save, "wait 2\nkey F9\nwait 2\nscreen\nclick SaveInfoView(Clone)\nwait 0.5\nclick NextPage\nwait 0.5\nclick Execute\nscreen\n"
+			+ "click PrevPage\nwait 0.5\nclick SaveInfoView(Clone)\nwait 0.5\nclick Execute\nwait 2\nscreen\n"));
 		Assert.Contains("ChangeSave image=blank (disabled)", s[0]);
 		Assert.Contains(CAPTION2, Slot(s[0], 0));
-		Assert.Contains(LINE2, s[1]);
+		foreach (var button in new[] { "Execute", "Copy", "Delete" }) {
+			Assert.Equal(button + " image=blank (disabled)", Line(s[1], button));
+		}
+		Assert.Contains(LINE2, s[2]);
 	}
 
 	[Fact]

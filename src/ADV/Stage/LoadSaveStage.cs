@@ -213,6 +213,7 @@ namespace ADV.Stage
 			}
 
 			SetupSaveInfoListView ();	
+			SetFunctionButtonsEnabled (-1);
 		}
 
 		private bool SaveInfoListViewPushed (SaveInfoListView listView, int viewIndex, bool execute)
