@@ -75,12 +75,16 @@ public class ConfigTests
 		Assert.Contains("Text \"オート\"", screens[1]);
 	}
 
+	// Reset on the Text sheet shows the default on the hidden System sheet too.
 	[Fact]
 	public void DontSaveAtQuitKeepsTheSavedPreferences()
 	{
 		var save = PlayerRun.NewSaveFolder();
-		PlayerRun.Run(save, "wait 3\nclick Configuration\nwait 3\nset TextSpeedRatio 0.5\nclick Return\nwait 1\nclick Button2\nwait 3\nclick Configuration\nwait 3\nset TextSpeedRatio 0.3\nquit\nwait 1\nclick Button1\nwait 1\nclick Button1\nwait 1\n");
-		var screens = Screens(PlayerRun.Run(save, "wait 3\nclick Configuration\nwait 3\nscreen\n"));
+		var screens = Screens(PlayerRun.Run(save, "wait 3\nclick Configuration\nwait 3\nset TextSpeedRatio 0.5\nclick Return\nwait 1\nclick Button2\nwait 3\nclick Configuration\nwait 3\nset TextSpeedRatio 0.3\n"
+			+ "click SystemTab\nclick DisplaySize_W800H600\nclick TextTab\nclick Reset\nwait 1\nclick Button1\nwait 1\nclick SystemTab\nscreen\nquit\nwait 1\nclick Button1\nwait 1\nclick Button1\nwait 1\n"));
+		Assert.Contains("DisplaySize_W1280H720 image=blank [on]", screens[0]);
+		Assert.Contains("DisplaySize_W800H600 image=blank [off]", screens[0]);
+		screens = Screens(PlayerRun.Run(save, "wait 3\nclick Configuration\nwait 3\nscreen\n"));
 		Assert.Contains("TextSpeedRatio image=blank slider=0.5", screens[0]);
 	}
 

@@ -84,10 +84,7 @@ namespace ADV.Util
 					IPreferences pref = GetTargetPreferences(true);
 					if (pref != null)
 					{
-						if (pref.GetEnumValue(descriptor).ToString() == value)
-						{
-							_toggle.isOn = true;
-						}
+						_toggle.isOn = pref.GetEnumValue(descriptor).ToString() == value;
 					}
 				}
 			}
