@@ -75,7 +75,8 @@ public class ConfigTests
 		Assert.Contains("Text \"オート\"", screens[1]);
 	}
 
-	// Reset on the Text sheet shows the default on the hidden System sheet too.
+	// Reset on the Text sheet shows the default on the hidden System sheet too. The keep-or-drop prompt's ticked
+	// "don't confirm" box keeps it from asking at the next quit.
 	[Fact]
 	public void DontSaveAtQuitKeepsTheSavedPreferences()
 	{
@@ -84,8 +85,9 @@ public class ConfigTests
 			+ "click SystemTab\nclick DisplaySize_W800H600\nclick TextTab\nclick Reset\nwait 1\nclick Button1\nwait 1\nclick SystemTab\nscreen\nquit\nwait 1\nclick Button1\nwait 1\nclick Button1\nwait 1\n"));
 		Assert.Contains("DisplaySize_W1280H720 image=blank [on]", screens[0]);
 		Assert.Contains("DisplaySize_W800H600 image=blank [off]", screens[0]);
-		screens = Screens(PlayerRun.Run(save, "wait 3\nclick Configuration\nwait 3\nscreen\n"));
+		screens = Screens(PlayerRun.Run(save, "wait 3\nclick Configuration\nwait 3\nscreen\nset TextSpeedRatio 0.3\nquit\nwait 1\nclick Button1\nwait 1\nscreen\n"));
 		Assert.Contains("TextSpeedRatio image=blank slider=0.5", screens[0]);
+		Assert.Single(screens);   // the quit ends the program without the prompt
 	}
 
 	[Fact]

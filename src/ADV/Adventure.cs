@@ -1669,6 +1669,9 @@ namespace ADV
                     new string[] {"dontSavePrefButton", "savePrefButton"},
                     "dontConfirmAfter", true);
                 alert.buttonPushed = delegate (AlertController ctrl, int index) {
+                    if (ctrl.ToggleValueAtIndex(0)) {
+                        _prefs.isApproveReflectSettings = false;
+                    }
                     // Button 1 throws away the changed preferences, but the two confirmation flags
                     // are saved first and put back afterwards, so a "don't confirm" choice made
                     // during this quit sequence survives the restore.
