@@ -179,7 +179,7 @@ public class PlaybackTests
 			+ "key F5\nwait 0.8\nscreen\nmouse 3\nwait 1\nscreen\n"
 			+ "key F4\nwait 0.5\nscreen\nkey F4\nwait 0.2\n"
 			+ "mouse 4\nwait 0.5\nscreen\nclick Button1\nwait 0.5\n"
-			+ "mouse 2\nwait 1.5\nscreen\nclick Return\nwait 1.5\n"
+			+ "mouse 2\nwait 1.5\nscreen\nmouse 1\nwait 1.5\n"
 			+ "hold LeftControl\nwait 1.5\nrelease LeftControl\nscreen\n"
 			+ "click Choice(Clone)\nwait 0.5\nkey F11\nwait 0.5\nclick Button1\nwait 2\nclick NewGame\nwait 2.5\nscreen\n"
 			+ "key F10\nwait 1.5\nclick IsKeyAlreadyTextSkipAutomatic\nclick Return\nwait 0.3\nclick Button2\nwait 1.5\n"
@@ -201,6 +201,7 @@ public class PlaybackTests
 		Assert.Equal("Skip image=blank", Line(s[9], "Skip"));                   // F4 again
 		Assert.Equal("Message \"前の選択肢がありません\"", Line(s[9], "Message"));   // mouse 4
 		Assert.NotNull(Line(s[10], "system(Clone)"));                           // mouse 2
+		Assert.Null(Line(s[11], "system(Clone)"));                              // a right click leaves it
 		Assert.Equal("Text \"公園に行く\"", Line(s[11], "Text \"公園に行く\""));   // Ctrl held
 		Assert.Equal("Text \"おはよう。今日はいい天気だね。\" color=FFFF00FF", Line(s[12], "Text"));   // read
 		Assert.Equal("Text \"（さて、どうしようかな）\" color=FFFF00FF", Line(s[13], "Text"));      // read lines skipped

@@ -1328,7 +1328,8 @@ namespace ADV
 
         /// <summary>
         /// Polled every frame; input is ignored while an alert, the overlay or a stage transition
-        /// is active, or while the text window is hidden.
+        /// is active, or while the text window is hidden, but for a right click on a menu stage opened
+        /// from the game.
         /// </summary>
         private void Update() {
             // 直前また同時に押して Alt と F4 を離しても F4 up を無視するための施策
@@ -1344,7 +1345,7 @@ namespace ADV
 
             // モーダルまたはステージトランジション中は一律殺しの殺したまま
             if (AlertController.isActive || _overlay.gameObject.activeSelf
-                    || _mainStageCtrl.isTransitioning || _mainStageCtrl.textWindow.isHidden) {
+                    || _mainStageCtrl.isTransitioning || (_mainStageCtrl.textWindow.isHidden && StageManager.stageManager.previousStageName != "ADV")) {
                 return;
             }
 
