@@ -30,12 +30,13 @@ public class DebugStartTests
         Assert.DoesNotContain("Init/", log);
     }
 
+    // Continue is clickable: alone, the title never sets its buttons from the save data. Both are refused.
     [Fact]
     public void TheTitleAloneCannotGoToTheGame()
     {
         string log;
-        var screen = RunStage("title", "frames 2\nclick NewGame\nframes 2\nscreen\n", out log);
-        Assert.Contains("ADVから起動していない場合、ゲームに遷移することはできない", log);
+        var screen = RunStage("title", "frames 2\nclick NewGame\nframes 2\nclick Continue\nframes 2\nscreen\n", out log);
+        Assert.Equal(2, log.Split(new[] { "ADVから起動していない場合、ゲームに遷移することはできない" }, System.StringSplitOptions.None).Length - 1);
         Assert.Contains("title(Clone)", screen);
         Assert.DoesNotContain("Exception", log);
     }

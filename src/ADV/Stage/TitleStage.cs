@@ -123,10 +123,11 @@ public class TitleStage : ExternalStage
 		       && values[0] == "Execute"
 		       && values[1] == "Continue")
 		    {
-		    	// Pushes the ADV stage before resuming; _saveData is passed as is even when it is
-		    	// null.
-		    	StageManager.stageManager.PushStageName("ADV");
-		    	Adventure.adventure.Resume(_saveData);
+		    	// Resumes once the ADV stage is pushed (refused with no Adventure); _saveData is
+		    	// passed as is even when it is null.
+		    	if (StageManager.stageManager.PushStageName("ADV")) {
+		    		Adventure.adventure.Resume(_saveData);
+		    	}
 		    }
 
 		    return true;
