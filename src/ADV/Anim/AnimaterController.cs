@@ -106,7 +106,12 @@ namespace ADV.Anim
 
 			// コルーチンがnullならコルーチン起動
 			if(_animCoroutine == null)
-				_animCoroutine = Adventure.adventure.StartCoroutine(DoAnimation());
+			{
+				var coroutine = Adventure.adventure.StartCoroutine(DoAnimation());
+				// 起動中に終了済みなら保持しない
+				if(_animCoroutine == null && _animaters.Count > 0)
+					_animCoroutine = coroutine;
+			}
 		}
 
 
