@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using VELVEREN.System;
 using ArrayTool = VELVEREN.System.ArrayTool;
 using ListTool = VELVEREN.System.Collections.Generic.ListTool;
@@ -74,7 +75,7 @@ namespace ADV.Anim
         {
             try
             {
-                floatValue = float.Parse(value);
+                floatValue = float.Parse(value, CultureInfo.InvariantCulture);
                 return true;
             }
             catch (Exception)
