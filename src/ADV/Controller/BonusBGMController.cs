@@ -186,6 +186,7 @@ namespace ADV.Controller {
         cell.SetToggle(i == index);
       }
       // This also stops the adventure's music, so the two never play at once.
+      StopAllCoroutines();
       StopBGM();
       _playingBGMIndex = index;
 
@@ -212,6 +213,7 @@ namespace ADV.Controller {
 
       ResourceHolder hldr = _rsrcs.
         GetCreateResourceHolderWithKey(key, ResourceType.BGM);
+      _hldr = hldr;
       if (hldr != null) {
         // No timeout: if loading never ends, the coroutine waits for good.
         while (hldr.isLoading)
