@@ -239,6 +239,7 @@ namespace ADV.Controller {
         }
       }
 
+      StopAllCoroutines();
       _stage.overlayController.mode = BonusOverlayController.Mode.Nil;
       _rsrcHldr = null;
       _rsrcs.ReleaseAllResourceHolders(true);
@@ -272,7 +273,7 @@ namespace ADV.Controller {
     }
 
     void SelectButtonPushed(ButtonToggleGroup group, int index, Button button) {
-      if (index == _picPoolIndex)
+      if (index == _picPoolIndex || index >= _maxCount)
         return;
 
       _picPoolIndex = index;
