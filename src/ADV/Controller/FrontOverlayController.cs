@@ -53,7 +53,7 @@ namespace ADV.Controller {
 		private const float ANIMATION_APPEAR_TIME = 0.35f;
 
 		public bool isLoadingEnabled {
-			get { return this._dispPhases[(byte)DisplayType.Loading] != DisplayPhase.Idle; }
+			get { return GetDisplayPhase(DisplayType.Loading) != DisplayPhase.Idle; }
 		}
 		
 		private DisplayPhase DisplayPhaseWithType(DisplayType type) {
@@ -558,6 +558,7 @@ namespace ADV.Controller {
 
 		public void BreakChoice() {
 			this._choiceController.StopChoice();
+			SetDisplayPhase(DisplayType.Choice, DisplayPhase.Close);
 			SetDisplayPhase(DisplayType.Choice, DisplayPhase.Idle);
 		}
 	
