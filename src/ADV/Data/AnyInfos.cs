@@ -57,9 +57,10 @@ namespace ADV.Data {
 		// セーブデータが更新されているかどうか trueの時はセーブ処理を行う
 		public bool isModified { get {
 			// Setup must run first; sceneInfoPool, bgmInfoList and picInfoPool are null until
-			// then, and this line reads them without null checks.
+			// then, and this line reads sceneInfoPool without a null check.
 			return _savePageInfo.isModified || _sceneInfoPool.isModified || _choiceInfo.isModified
-				|| _bgmInfoList.isModified || _picInfoPool.isModified || _alreadyReadData.isModified;
+				|| (_bgmInfoList != null && _bgmInfoList.isModified)
+				|| (_picInfoPool != null && _picInfoPool.isModified) || _alreadyReadData.isModified;
 		} }
 
 		//----------<メンバー関数>
@@ -70,8 +71,8 @@ namespace ADV.Data {
 			_savePageInfo.ClearModified();
 			_sceneInfoPool.ClearModified();
 			_choiceInfo.ClearModified();
-			_bgmInfoList.ClearModified();
-			_picInfoPool.ClearModified();
+			if(_bgmInfoList != null) _bgmInfoList.ClearModified();
+			if(_picInfoPool != null) _picInfoPool.ClearModified();
 			_alreadyReadData.ClearModified();
 		}
 
@@ -172,13 +173,13 @@ namespace ADV.Data {
 
 			// BGMクラスの設定
 			if(acc.PushDictionaryForKeyIfExists(JSON_KEY_BGM_INFO)) {
-				_bgmInfoList.ReflectJSON(acc);
+				if(_bgmInfoList != null) _bgmInfoList.ReflectJSON(acc);
 				acc.Pop();
 			}
 
 			//CGクラスの設定
 			if(acc.PushDictionaryForKeyIfExists(JSON_KEY_PIC_INFO)) {
-				_picInfoPool.ReflectJSON(acc);
+				if(_picInfoPool != null) _picInfoPool.ReflectJSON(acc);
 				acc.Pop();
 			}
 			// 既読データ
