@@ -116,8 +116,9 @@ namespace ADV.Data
         {
             _chunkID = chunkID;
 
-            // When no character list exists, _chrPrefsDict stays null. ClearModified() and
-            // DoSave() allow for that; the other members here index or enumerate it directly.
+            // When no character list exists, _chrPrefsDict stays null. ClearModified(), DoSave(),
+            // isModified and the copy constructor allow for that; the other members here index or
+            // enumerate it directly.
             ChrDataList chrDataList = ChrDataList.chrDataList;
             if (chrDataList != null)
             {
@@ -148,8 +149,13 @@ namespace ADV.Data
         protected GamePreferences(GamePreferences dst)
         {
             rules = dst;
+            _chunkID = dst._chunkID;
             SetValuesFrom(dst);
             Dictionary<string, ChrPrefs> dict = dst._chrPrefsDict;
+            if (dict == null)
+            {
+                return;
+            }
             _chrPrefsDict = new Dictionary<string, ChrPrefs>(dict.Count);
             foreach (KeyValuePair<string, ChrPrefs> pair in dict)
             {
@@ -828,6 +834,10 @@ namespace ADV.Data
                 if (base.isModified)
                 {
                     return true;
+                }
+                if (_chrPrefsDict == null)
+                {
+                    return false;
                 }
                 foreach (ChrPrefs chrPrefs in _chrPrefsDict.Values)
                 {
