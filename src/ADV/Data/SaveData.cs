@@ -340,10 +340,10 @@ namespace ADV.Data
 		public virtual void InitEmpty()
 		{
 			_saveInfo = new SaveInfo(SaveInfoScheme.currentSaveInfoScheme, true);
-			// Unlike the constructor, the keys become null here rather than empty, and the choice
-			// list is kept, not cleared.
+			// Unlike the constructor, the keys become null here rather than empty.
 			_textKey = _sceneKey = null;
 			_sceneKeyList = new List<string>();
+			_choiceList = new List<Choice>();
 			_variables = new Dictionary<string, string>();
 			// Listeners are not told about this reset.
 			_modified = false;
