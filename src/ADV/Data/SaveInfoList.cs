@@ -417,9 +417,11 @@ public class SaveInfoList : System.Collections.IEnumerable
     {
         SaveInfo[] infos;
         if (!acc.PushArrayForKey(JSON_KEY_SAVE_INFOS)) {
-            // With no info array in the JSON, the entries are left null. A later read of isValid
-            // on such a slot would fail.
+            // With no info array in the JSON, every entry is an empty info.
             infos = new SaveInfo[scheme.saveDataCount];
+            for (int i = 0; i < infos.Length; ++i) {
+                infos[i] = new SaveInfo(scheme, false);
+            }
             return infos;
         }
 
