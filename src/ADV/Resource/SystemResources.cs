@@ -123,8 +123,8 @@ namespace ADV.Resource {
 				if(hldr != null) {
 					_rsrcHldrDict[rsrcKey] = hldr;
 					hldr.Retain();
-					// Character and voice holders below do not set this flag, so isLoading does
-					// not wait for them.
+					// Character and voice holders below set this flag the same way, so isLoading
+					// waits for them too.
 					if(hldr.isLoading) _isLoading = true;
 				}
 			}
@@ -147,6 +147,7 @@ namespace ADV.Resource {
 			if(hldr != null) {
 				_rsrcHldrDict[rsrcKey] = hldr;
 				hldr.Retain();
+				if(hldr.isLoading) _isLoading = true;
 			}
 			return hldr;
 		}
@@ -164,6 +165,7 @@ namespace ADV.Resource {
 			if(hldr != null) {
 				_rsrcHldrDict[rsrcKey] = hldr;
 				hldr.Retain();
+				if(hldr.isLoading) _isLoading = true;
 			}
 			return hldr;
 		}
