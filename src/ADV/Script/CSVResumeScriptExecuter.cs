@@ -358,7 +358,11 @@ namespace ADV.Script {
 			if( _textCommand != null ) {
 				_hstrCtrl.AddHistoryItemData( ADV.Data.HistoryItemData.Create( _scriptLabel, _textCommand.indexLabel, _name, _textCommand.textType, _textCommand.text, _textCommand.resourceLabel ) );
 			}
-			// _textCommand is dereferenced even when textBaseCommand returned null.
+			// Without a text body there is no text to show, so the name is cleared as well.
+			if( _textCommand == null ) {
+				_textName = null;
+				return true;
+			}
 			switch( _textCommand.textType ) {
 				case ADV.Script.Script.TextType.Text:
 					_textName = null;
