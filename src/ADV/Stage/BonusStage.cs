@@ -95,7 +95,9 @@ public class BonusStage : ExternalStage
         // The handler is assigned again before the push, so the restore goes through SheetChanged
         // and starts BGM playback when the saved sheet is BGM.
         _sheetChanger.pushed = SheetChanged;
-        _sheetChanger.PushButtonAtIndex(_sheetIndex);
+        int restoreIndex = _sheetIndex;
+        _sheetIndex = SHEET_INDEX_CG;
+        _sheetChanger.PushButtonAtIndex(restoreIndex);
 
         var ad = Adventure.adventure;
         if (ad != null)
