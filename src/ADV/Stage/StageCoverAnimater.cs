@@ -80,8 +80,9 @@ public class StageCoverAnimater : StageAnimater {
 	/// <param name="prms">パラメータ</param>
 	public override bool Setup(SceneStage stage, Anim.AnimationParams prms)
 	{
-		base.Setup(stage, prms);
-		// The result depends only on parsing the target parameter.
+		if (!base.Setup(stage, prms))
+			return false;
+		// The result then depends on parsing the target parameter.
 		return ExtractTarget(out _target);
 	}
 
