@@ -204,7 +204,7 @@ namespace ADV
 				{
 					if(_passTime < 0F)
 						_passTime = 0F;
-					else
+					else if(!_paused)
 						_passTime += Time.deltaTime;
 					this.SetVerticesDirty();
 				}
