@@ -604,6 +604,11 @@ namespace ADV
 				NotificationController notify = Adventure.adventure.notificationController;
 				notify.DisappearNotification(NOTIFICATION_KEY_TEXT_MODE);
 				_textMode = textMode;
+				if(_automodeCoroutine != null)
+				{
+					StopAutomodeCoroutine();
+					nextIconHidden = false;
+				}
 
 				if(_textMode == TextMode.Skip)
 					Adventure.adventure.ResetInstantSkip();
