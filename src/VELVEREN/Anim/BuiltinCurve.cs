@@ -68,7 +68,7 @@ public static class BuiltinCurve {
 	}
 
 	private static float _Popup(float ratio,float maxRatio,float maxRatioRatio) {
-		if (ratio < maxRatioRatio) {
+		if (ratio < maxRatioRatio || maxRatioRatio >= 1.0f) {
 			return _EaseInEaseOut(ratio / maxRatioRatio) * maxRatio;
 		}
 		return _EaseInEaseOut((ratio - maxRatioRatio) / (1.0f - maxRatioRatio)) * (1.0f - maxRatio) + maxRatio;
