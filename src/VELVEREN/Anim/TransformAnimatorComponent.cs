@@ -79,6 +79,7 @@ namespace VELVEREN.Anim
         [SerializeField] private bool _triggerOnStart;
         [SerializeField] private AnimationData[] _animationDataArray;
         TransformAnimator[] _animators;
+        private Coroutine _ticker;
 
       
         public TriggerStyle triggerStyle
@@ -171,10 +172,13 @@ namespace VELVEREN.Anim
                 {
                     animator.Start();
                 }
-                // Each start launches a new coroutine. A repeated trigger during a run leaves two
-                // tickers advancing the same animators, which makes the animation run at double
-                // speed.
-                StartCoroutine(Ticker());
+                // Each start replaces the running coroutine, so only one ticker advances the
+                // animators.
+                if (_ticker != null)
+                {
+                    StopCoroutine(_ticker);
+                }
+                _ticker = StartCoroutine(Ticker());
             }
         }
 
