@@ -144,6 +144,7 @@ public class ListViewController {
 				foreach (var cell in _cellList) {
 					Object.Destroy(cell);
 				}
+				_cellList.Clear();
 			}
 		}
 		_cellStartIndex = 0;
