@@ -23,6 +23,7 @@ public class VideoController : MonoBehaviour {
 	private				State				_state = State.Idle;
 	private				float				_volume = 1.0f;
 	private				bool				_isBackground = false;
+	private				Coroutine			_playingCoroutine = null;
 
 	private void Awake() {
 		if (_videoPlayer == null) {
@@ -75,9 +76,12 @@ public class VideoController : MonoBehaviour {
 		if (url == null || _videoPlayer == null) {
 			return false;
 		}
+		if (_playingCoroutine != null) {
+			StopCoroutine(_playingCoroutine);
+		}
 		_videoPlayer.url = url;
 		_state = State.Prepare;
-		StartCoroutine(PlayingVideo(finishedCallback));
+		_playingCoroutine = StartCoroutine(PlayingVideo(finishedCallback));
 
 		return true;
 	}
