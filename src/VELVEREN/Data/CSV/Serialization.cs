@@ -128,10 +128,10 @@ namespace VELVEREN.Data.CSV
 					// Surrounding spaces are removed even inside quoted fields before the quotes
 					// are stripped.
 					colVal = colVal.Trim();
-					if( colVal.StartsWith("\"") && colVal.EndsWith("\"") )
+					if( colVal.Length >= 2 && colVal.StartsWith("\"") && colVal.EndsWith("\"") )
 					{
-						// A one-character field of a single quote also passes both checks;
-						// Substring(1, -1) would then throw.
+						// A one-character field of a single quote fails the length check
+						// and is kept as it is.
 						colVal = colVal.Substring(1, colVal.Length - 2);
 					}
 					// エスケープされたダブルクオーテションを戻す
