@@ -400,7 +400,7 @@ public class PreferenceRules : PreferencesBase {
     }
 
     public virtual int CreateEnumValue(string key, Type enumType) {
-        var ok = CheckKey(key);
+        var ok = _rules.CheckKey(key);
 
         if (enumType == null) {
             ok = false;
@@ -414,13 +414,13 @@ public class PreferenceRules : PreferencesBase {
         if (!ok) {
             return 0; // null
         }
-        if (_enumTypeList == null) {
-            _enumTypeList = new List<Type>();
+        if (_rules._enumTypeList == null) {
+            _rules._enumTypeList = new List<Type>();
         }
         // The enum type is added to the list before registering, so its position in the list
         // equals the new descriptor's index, as long as enum values are only ever created here.
-        _enumTypeList.Add(enumType);
-        return RegisterValue((int)PrefValueType.Enum, key);
+        _rules._enumTypeList.Add(enumType);
+        return _rules.RegisterValue((int)PrefValueType.Enum, key);
     }
 
     public void CreateEnumValues(params Value2<string, Type>[] keyEnumTypes) {
