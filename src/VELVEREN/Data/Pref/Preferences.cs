@@ -604,8 +604,8 @@ namespace VELVEREN.Data.Pref
 		}
 		
 		/// <summary>
-		/// succeed carries the result of the descriptor or key lookup, so value checks still run
-		/// and log even when that lookup already failed.
+		/// succeed carries the result of the descriptor or key lookup, so the null check still runs
+		/// and logs even when that lookup already failed.
 		/// </summary>
 		bool SetEnumValue(int index, object value, bool succeed)
 		{
@@ -615,7 +615,7 @@ namespace VELVEREN.Data.Pref
 				succeed = false;
 				UnityEngine.Debug.LogError("valueがnull");
 			}
-			else
+			else if( succeed )
 			{
 				// 区分の異常をチェックし
 				System.Type		enumType = EnumTypeAt(index);
@@ -1357,13 +1357,13 @@ namespace VELVEREN.Data.Pref
 		// float値が有効なフォーマットかを返す
 		private bool CheckValidFloat(int index)
 		{
-			if( _floatList == null )
+			if( _floatList == null || index >= _floatList.Count )
 			{
 				return false;
 			}
 			
-			// Assumes the list reaches index; a float key that was never written since the list
-			// was recreated makes this throw.
+			// A float key that was never written since the list was recreated lies past the end
+			// of the list and is skipped.
 			float		val = _floatList[index];
 			if( float.IsNaN(val) || float.IsInfinity(val) )
 			{
@@ -1381,7 +1381,7 @@ namespace VELVEREN.Data.Pref
 		// JSONに符号付整数を追加するアダプタ
 		private void AddIntJSON(JSONBuilder jb, string key, int index)
 		{
-			if( _intList == null )
+			if( _intList == null || index >= _intList.Count )
 			{
 				return;
 			}
@@ -1391,7 +1391,7 @@ namespace VELVEREN.Data.Pref
 		// JSONに符号なし整数を追加するアダプタ
 		private void AddUIntJSON(JSONBuilder jb, string key, int index)
 		{
-			if( _uintList == null )
+			if( _uintList == null || index >= _uintList.Count )
 			{
 				return;
 			}
@@ -1402,7 +1402,7 @@ namespace VELVEREN.Data.Pref
 		// 文字列が有効なフォーマットかを返す
 		private bool CheckValidString(int index)
 		{
-			if( _stringList == null )
+			if( _stringList == null || index >= _stringList.Count )
 			{
 				return false;
 			}
@@ -1424,7 +1424,7 @@ namespace VELVEREN.Data.Pref
 		// 値がtrueかを返す
 		private bool CheckTrue(int index)
 		{
-			if( _boolList == null )
+			if( _boolList == null || index >= _boolList.Count )
 			{
 				return false;
 			}
@@ -1437,7 +1437,7 @@ namespace VELVEREN.Data.Pref
 		// 値がfalseかを返す
 		private bool CheckFalse(int index)
 		{
-			if( _boolList == null )
+			if( _boolList == null || index >= _boolList.Count )
 			{
 				return false;
 			}
@@ -1448,7 +1448,7 @@ namespace VELVEREN.Data.Pref
 		// 値がNaNかを返す
 		private bool CheckNaN(int index)
 		{
-			if( _floatList == null )
+			if( _floatList == null || index >= _floatList.Count )
 			{
 				return false;
 			}
@@ -1459,7 +1459,7 @@ namespace VELVEREN.Data.Pref
 		// 値が正の無限大かを返す
 		private bool CheckPositiveInfinity(int index)
 		{
-			if( _floatList == null )
+			if( _floatList == null || index >= _floatList.Count )
 			{
 				return false;
 			}
@@ -1470,7 +1470,7 @@ namespace VELVEREN.Data.Pref
 		// 値が負の無限大かを返す
 		private bool CheckNegativeInfinity(int index)
 		{
-			if( _floatList == null )
+			if( _floatList == null || index >= _floatList.Count )
 			{
 				return false;
 			}
@@ -1481,7 +1481,7 @@ namespace VELVEREN.Data.Pref
 		// 値がnullかを返す
 		private bool CheckNull(int index)
 		{
-			if( _stringList == null )
+			if( _stringList == null || index >= _stringList.Count )
 			{
 				return false;
 			}
