@@ -95,7 +95,12 @@ namespace VELVEREN.System {
                 }
 
 				// 処理を実行する
-				item.operation(item.param);
+				try {
+					item.operation(item.param);
+				} catch (Exception e) {
+					// The worker goes on with the queue; the failure is only logged.
+					global::UnityEngine.Debug.LogException(e);
+				}
 			}
 		}
 	}
