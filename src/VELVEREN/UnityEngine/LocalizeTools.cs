@@ -98,24 +98,24 @@ namespace VELVEREN.UnityEngine {
 	/// nothing.
 	/// </summary>
 	public class LocalizerHelper {
-		public string ConvertGameObjectNameForMatch(string name){
+		public virtual string ConvertGameObjectNameForMatch(string name){
 			return null;
 		}
 
 		/// <summary>
 		/// When the key has no entry, the existing text is kept.
 		/// </summary>
-		public void LocalizeText(Text text, string key, LocalizedStrings loclStr){
+		public virtual void LocalizeText(Text text, string key, LocalizedStrings loclStr){
 			string value = loclStr.StringWithKey(key);
 			if(value != null){
 				text.text = value;
 			}	
 		}
 
-		public void LocalizeDropdown(Dropdown dropdown, string key, LocalizedStrings loclStr){
+		public virtual void LocalizeDropdown(Dropdown dropdown, string key, LocalizedStrings loclStr){
 		}
 
-		public void LocalizeInputField(InputField inputField, string key, LocalizedStrings loclStr){
+		public virtual void LocalizeInputField(InputField inputField, string key, LocalizedStrings loclStr){
 		}
 	}
 
