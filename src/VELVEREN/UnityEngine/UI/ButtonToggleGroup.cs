@@ -204,7 +204,7 @@ namespace VELVEREN.UnityEngine.UI {
 			if(_buttonCount < buttonCount){
 				// Reactivates children that an earlier shrink disabled before any new ones are
 				// asked for.
-				for(int i=_buttonCount;i<childCount;++i){
+				for(int i=_buttonCount;i<childCount && i<buttonCount;++i){
 					trs.GetChild(i).gameObject.SetActive(true);
 				}
 				if(childCount < buttonCount){
