@@ -282,6 +282,7 @@ namespace VELVEREN.View {
 			if(cancelIndex > 0 && cancelIndex >= totalButtonCount){
 				Debug.LogErrorFormat("cancelIndex({0})が不当(～{1})", cancelIndex, totalButtonCount - 1);
 				cancelIndex = -1;
+				totalButtonCount = totalButtonCount > buttonCount ? buttonCount : totalButtonCount;
 			}
 
 			var thisTransform = transform;
