@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using ADV.Anim;
 using VELVEREN.System.Collections.Generic;
@@ -243,7 +244,7 @@ protected static float GetTime(CSVScript.BuildInfo buildInfo, int columnIndex, G
 	if(columnIndex >= buildInfo.columnCount) return 0;
 	string str = buildInfo.columns[columnIndex]; // nullかも
 	float time;
-	if(!float.TryParse(buildInfo.columns[columnIndex], out time)) {
+	if(!float.TryParse(buildInfo.columns[columnIndex], NumberStyles.Float, CultureInfo.InvariantCulture, out time)) {
 		AddCreatingError(string.Format("時間 {0} が数値ではない", str), buildInfo);
 		return float.NaN;
 	}

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using ADV;
@@ -458,7 +459,7 @@ namespace ADV
 				if (adv == null)
 					return 0;
 				float v;
-				if (float.TryParse(s, out v)) {
+				if (float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out v)) {
 					return v;
 				} else {
 					return adv.settings.standPositionData.StandPositionWithKey(s, chr);

@@ -1,3 +1,4 @@
+using System.Globalization;
 using VELVEREN.Anim;
 using UnityEngine;
 
@@ -244,7 +245,8 @@ namespace ADV.Anim
 			}
 
 			float	xVal = 0, yVal = 0, scaleVal = 1;
-			if(!float.TryParse(x, out xVal) || !float.TryParse(y, out yVal) || !float.TryParse(scale, out scaleVal))
+			if(!float.TryParse(x, NumberStyles.Float, CultureInfo.InvariantCulture, out xVal) || !float.TryParse(y, NumberStyles.Float, CultureInfo.InvariantCulture, out yVal)
+				|| !float.TryParse(scale, NumberStyles.Float, CultureInfo.InvariantCulture, out scaleVal))
 			{
 				Debug.LogErrorFormat("x {0} 、y {1} またはscale {2} が不当", x, y, scale);
 				return false;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using UnityEngine;
 
 namespace ADV.Anim
@@ -58,7 +59,7 @@ namespace ADV.Anim
             string strVal = this.ExtractParamFor(key);
             if (strVal == null)
                 return false;
-            return float.TryParse(strVal, out value);
+            return float.TryParse(strVal, NumberStyles.Float, CultureInfo.InvariantCulture, out value);
         }
 
         /// <summary>

@@ -1,3 +1,4 @@
+using System.Globalization;
 using ADV.Anim;
 using ADV.Data;
 using ADV.Stage;
@@ -358,7 +359,7 @@ namespace ADV.Chr
 			var	data = Settings.settings.standPositionData;
 			if(data != null)
 				x = data.StandPositionWithKey(posLabel, this);
-			else if(!float.TryParse(posLabel, out x))
+			else if(!float.TryParse(posLabel, NumberStyles.Float, CultureInfo.InvariantCulture, out x))
 				x = float.NaN;
 
 			if(float.IsNaN(x))
