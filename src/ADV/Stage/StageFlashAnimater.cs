@@ -21,7 +21,8 @@ public class StageFlashAnimater : StageAnimater {
 	/// <param name="prms">パラメータ</param>
 	public override bool Setup(SceneStage stage, Anim.AnimationParams prms)
 	{
-		base.Setup(stage, prms);
+		if (!base.Setup(stage, prms))
+			return false;
 		return ExtractTarget(out _target);
 	}
 
