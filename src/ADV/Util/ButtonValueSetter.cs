@@ -40,7 +40,7 @@ namespace ADV.Util
 					{
 						case PreferencesBase.PrefValueType.Bool:
 							{
-								if (pref.GetBoolValue(descriptor, false))
+								if (pref.GetBoolValue(key, false))
 								{
 									_toggle.isOn = true;
 								}
@@ -48,7 +48,7 @@ namespace ADV.Util
 							}
 						case PreferencesBase.PrefValueType.Enum:
 							{
-								if (pref.GetEnumValue(descriptor).ToString() == value)
+								if (pref.GetEnumValue(key).ToString() == value)
 								{
 									_toggle.isOn = true;
 								}
@@ -84,7 +84,7 @@ namespace ADV.Util
 					IPreferences pref = GetTargetPreferences(true);
 					if (pref != null)
 					{
-						_toggle.isOn = pref.GetEnumValue(descriptor).ToString() == value;
+						_toggle.isOn = pref.GetEnumValue(key).ToString() == value;
 					}
 				}
 			}
