@@ -111,6 +111,7 @@ public class AdvTests
     [InlineData(",se,s,Twice", "SEスタイル Twice は不当")]
     [InlineData(",chr_pat,B,smile", "ターゲットBにキャラクタが関連付けられていない")]
     [InlineData(",stage_init\n,text,x", "次ステージ設定中に置くことはできない")]
+    [InlineData(",wait,\"", "時間 \" が数値ではない")]
     public void CsvScriptRefusesAMalformedRow(string row, string error)
     {
         var err = new StringWriter();
