@@ -16,7 +16,7 @@ namespace ADV
 
 
 
-			#region shadow ŠÖ”
+			#region shadow 関数
 
 			override protected float openTime
 			{
@@ -61,7 +61,7 @@ namespace ADV
 					return;
 				}
 				if(Input.GetMouseButtonUp(1))
-				{	// ‰EƒNƒŠƒbƒN
+				{	// 右クリック
 					Cancel();
 					return;
 				}
@@ -108,7 +108,7 @@ namespace ADV
 
 
 
-			#region shadow ŠÖ”
+			#region shadow 関数
 
 			/// <summary>
 			/// Input is taken only after opening completes and stops as soon as closing begins, so

@@ -175,7 +175,7 @@ namespace ADV
 			public void FinishAnimation()
 			{
 				if(isAnimating)
-					_passTime = 3600F;  // 1ŽžŠÔ
+					_passTime = 3600F;  // 1時間
 			}
 
 			/// <summary>
@@ -304,7 +304,7 @@ namespace ADV
 				}
 
 
-				// •\Ž¦‰‰ŽZ
+				// 表示演算
 				if(_style != Style.Simple && _animatingCharCount != 0F)
 				{
 					vertexIndex = prevIndex * 6;

@@ -124,7 +124,7 @@ namespace ADV
 
 
 
-			#region ŠO•”ŠÖ”
+			#region 外部関数
 
 			/// <summary>
 			/// Requires the auto and skip buttons to be ToggleButton; otherwise Clear throws on a
