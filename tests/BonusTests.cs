@@ -28,7 +28,8 @@ public class BonusTests
 	{
 		var save = SaveFolder("{\"sceneInfoList\": {\"passedScenes\": [\"s02\"]}, \"picInfo\": {\"picSeened\": [\"hina_ev9\", \"hina_ev1\", \"room\"]}}");
 		var s = Screens(PlayerRun.Run(save, OPEN_BONUS + "screen\nclick Icon1\nwait 1\nscreen\nclick Overlay\nwait 1\nscreen\nclick Overlay\nwait 1\nscreen\n"
-			+ "click Group2\nwait 1\nclick Icon1\nwait 1\nscreen\nrclick Overlay\nwait 1\nscreen\n"));
+			+ "click Group2\nwait 1\nclick Icon1\nwait 1\nscreen\nrclick Overlay\nwait 1\nscreen\n"
+			+ "click Group1\nwait 1\nclick Icon1\nwait 1\nclick Overlay\nrclick Overlay\nwait 1\nscreen\n"));
 		Assert.Contains("Text \"ひな\"", s[0]);
 		Assert.Contains("Text \"背景\"", s[0]);
 		Assert.EndsWith("image=hina_ev1", Line(s[0], "Icon1"));
@@ -39,6 +40,7 @@ public class BonusTests
 		Assert.EndsWith("image=room", Line(s[4], "Image"));
 		Assert.Null(Line(s[5], "Overlay"));                       // a right click closes it
 		Assert.NotNull(Line(s[5], "bonus(Clone)"));
+		Assert.Null(Line(s[6], "Overlay"));                       // a right click while the next one loads closes it too
 	}
 
 	// With only s03 passed (not a finish scene) the title's Bonus button is off; with the finish scene s02 passed it
