@@ -89,7 +89,8 @@ public class BonusTests
 	{
 		var save = SaveFolder("{\"sceneInfoList\": {\"passedScenes\": [\"s02\"]}, \"bgmInfo\": {\"listened\": [\"menu_bgm\", \"bgm01\"]}}");
 		var s = Screens(PlayerRun.Run(save, OPEN_BONUS + "click Music\nwait 1\nscreen\nclick 日常\nframes 2\nscreen\nset Volume 80\nwait 0.5\nscreen\n"
-			+ "click オープニング\nwait 1\nscreen\nclick Overlay\nwait 1\nclick CG\nwait 1\nscreen\n"));
+			+ "click オープニング\nwait 1\nscreen\nclick Overlay\nwait 1\nclick CG\nwait 1\nscreen\n"
+			+ "click Music\nwait 1\nclick 日常\nclick オープニング\nwait 1\nscreen\n"));
 		Assert.DoesNotContain("(disabled)", Line(s[0], "日常"));
 		Assert.EndsWith("(disabled)", Line(s[0], "夕暮れ"));
 		Assert.DoesNotContain("(disabled)", Line(s[0], "オープニング"));
@@ -100,5 +101,6 @@ public class BonusTests
 		Assert.EndsWith("/Assets/op.mp4 playing", Line(s[3], "Overlay"));
 		Assert.Null(Line(s[4], "Overlay"));   // a click ends the movie
 		Assert.Contains("clip=menu_bgm", Line(s[4], "BGM"));
+		Assert.Equal("Audio", Line(s[5], "Audio"));   // a movie chosen while a track loads plays alone
 	}
 }
