@@ -63,7 +63,7 @@ public class PreferenceRules : PreferencesBase {
         // The type goes in the upper 16 bits and the index in the lower 16, so an index above
         // 65535 wraps into the type field's neighbour bits and is lost. Example: type 3, index 5
         // gives 0x30005 = 196613.
-        return (type << 16) | ((int)index & 0xffff);
+        return (type << 16) | (index & 0xffff);
     }
 
     protected int GetTypeWithDescriptor(int descriptor) {
@@ -105,10 +105,10 @@ public class PreferenceRules : PreferencesBase {
         var type = GetTypeWithDescriptor(descriptor);
         var i = GetIndexWithDescriptor(descriptor);
 
-        // Bitmask 126 accepts only type values 1 through 6, so type 0 and type 7 or higher are
+        // VALID_TYPE_BITS (126) accepts only type values 1 through 6, so type 0 and type 7 or higher are
         // rejected before dataCounts[type] is read; dataCounts has 7 slots, so this range check is
         // what keeps the index in bounds.
-        var valid = (1 << type & 126) != 0;
+        var valid = (1 << type & VALID_TYPE_BITS) != 0;
         if (valid) {
             var dataCounts = PrepareDataCounts();
             // An index at or past the registered count for its type was never handed out by
@@ -154,17 +154,17 @@ public class PreferenceRules : PreferencesBase {
             index = 0;
             // Zero doubles as the invalid descriptor, which works because no valid descriptor has
             // type 0.
-            return 0; // null
+            return INVALID_DESCRIPTOR;
         }
 
         int descriptor;
         if (!PrepareKeyDescriptorDictionary().TryGetValue(key, out descriptor)) {
             Debug.LogErrorFormat("key({0})は登録されていない", key);
             index = 0;
-            return 0; // null
+            return INVALID_DESCRIPTOR;
         }
         if (!DecodeValidDescriptor(descriptor, validType, out index)) {
-            descriptor = 0; // null
+            descriptor = INVALID_DESCRIPTOR;
         }
 
         return descriptor;
@@ -308,14 +308,14 @@ public class PreferenceRules : PreferencesBase {
     private int DoGetDescriptorWithKey(string key) {
         if (string.IsNullOrEmpty(key)) {
             Debug.LogError("keyが空");
-            return 0; // null
+            return INVALID_DESCRIPTOR;
         }
 
         int descriptor;
         if (!PrepareKeyDescriptorDictionary().TryGetValue(key, out descriptor)) {
             // An unregistered key returns 0 silently here, unlike the three-argument overload,
             // which logs an error.
-            descriptor = 0; // null
+            descriptor = INVALID_DESCRIPTOR;
         }
         return descriptor;
     }
@@ -323,7 +323,7 @@ public class PreferenceRules : PreferencesBase {
     public int GetDescriptorWithKey(string key, PrefValueType type) {
         var desc = GetDescriptorWithKey(key);
         if (desc != 0 && GetTypeWithDescriptor(desc) != (int)type) {
-            desc = 0; // null;
+            desc = INVALID_DESCRIPTOR;
         }
         return desc;
     }
@@ -396,7 +396,7 @@ public class PreferenceRules : PreferencesBase {
             Debug.LogErrorFormat($"enum型の値を{nameof(CreateValue)}(string,ValueType)で作ることはできない");
         }
 
-        return ok ? RegisterValue((int)type, key) : 0; // null
+        return ok ? RegisterValue((int)type, key) : INVALID_DESCRIPTOR;
     }
 
     public virtual int CreateEnumValue(string key, Type enumType) {
@@ -412,7 +412,7 @@ public class PreferenceRules : PreferencesBase {
         }
 
         if (!ok) {
-            return 0; // null
+            return INVALID_DESCRIPTOR;
         }
         if (_rules._enumTypeList == null) {
             _rules._enumTypeList = new List<Type>();
