@@ -38,8 +38,7 @@ namespace MyGame
         public const float INIT_TEXT_APPEAR_SECOND = 0.07f;
 
         /// <summary>
-        /// Default text speed as a ratio. The constructor writes this same 0.86 literally, so
-        /// changing one means changing both.
+        /// Default text speed as a ratio.
         /// </summary>
         public const float INIT_TEXT_SPEED_RATIO = 0.86f;
 
@@ -50,8 +49,7 @@ namespace MyGame
         public const float INIT_TEXT_WAIT_SECOND_ON_AUTOMODE = 0.3f;
 
         /// <summary>
-        /// Auto-mode wait default as a ratio. It matches the 0.06 used for
-        /// KEY_TEXT_WAIT_ON_AUTOMODE below.
+        /// Auto-mode wait default as a ratio, for KEY_TEXT_WAIT_ON_AUTOMODE below.
         /// </summary>
         private const float INIT_TEXT_WAIT_RATIO_ON_AUTOMODE = 0.06f;
 
@@ -65,7 +63,7 @@ namespace MyGame
             // InitEnumValues instead of InitValues.
             InitEnumValues(new EnumV(KEY_TEXT_ATTRIBUTE, typeof(TextAttribute), TextAttribute.Shadow), new EnumV(KEY_DISPLAY_SIZE, typeof(DisplaySize), DisplaySize.W1280H720), new EnumV(KEY_TEXTURE_FILTER_MODE, typeof(TextureFilterMode), TextureFilterMode.Bilinear));
             // Volumes and ratios are stored on a 0-1 scale.
-            InitValues(PrefValueType.Float, SetFloatValue, new KeyValuePair<string, float>(KEY_TEXT_SPEED_RATIO, 0.86f), new KeyValuePair<string, float>(KEY_TEXT_SPEED_ON_AUTOMODE, 0.86f), new KeyValuePair<string, float>(KEY_TEXT_WAIT_ON_AUTOMODE, 0.06f), new KeyValuePair<string, float>(KEY_MESSAGE_WINDOW_OPAQUE_RATIO, 1f), new KeyValuePair<string, float>(KEY_VOLUME_TOTAL, 0.9f), new KeyValuePair<string, float>(KEY_VOLUME_BGM, 0.7f), new KeyValuePair<string, float>(KEY_VOLUME_SE, 0.8f), new KeyValuePair<string, float>(KEY_VOLUME_VOICE, 0.8f));
+            InitValues(PrefValueType.Float, SetFloatValue, new KeyValuePair<string, float>(KEY_TEXT_SPEED_RATIO, INIT_TEXT_SPEED_RATIO), new KeyValuePair<string, float>(KEY_TEXT_SPEED_ON_AUTOMODE, 0.86f), new KeyValuePair<string, float>(KEY_TEXT_WAIT_ON_AUTOMODE, INIT_TEXT_WAIT_RATIO_ON_AUTOMODE), new KeyValuePair<string, float>(KEY_MESSAGE_WINDOW_OPAQUE_RATIO, 1f), new KeyValuePair<string, float>(KEY_VOLUME_TOTAL, 0.9f), new KeyValuePair<string, float>(KEY_VOLUME_BGM, 0.7f), new KeyValuePair<string, float>(KEY_VOLUME_SE, 0.8f), new KeyValuePair<string, float>(KEY_VOLUME_VOICE, 0.8f));
             InitValues(PrefValueType.UInt, SetUIntValue, new KeyValuePair<string, uint>(KEY_TEXT_COLOR_NORMAL, uint.MaxValue), new KeyValuePair<string, uint>(KEY_TEXT_COLOR_ALREADY_READ, 4294967040u));
             InitValues(PrefValueType.String, SetStringValue, new KeyValuePair<string, string>(KEY_CHARACTER_TEXT_SETTING_SAME_ID, "Chr0"));
         }
@@ -82,7 +80,7 @@ namespace MyGame
                 int descriptor = CreateValue(valueType, key);
                 // A descriptor of 0 means the value was not created, so no default is written for
                 // that key.
-                if (descriptor != 0)
+                if (descriptor != INVALID_DESCRIPTOR)
                 {
                     setr(descriptor, value);
                 }
@@ -101,7 +99,7 @@ namespace MyGame
                 object value = enumV.value;
                 int descriptor = CreateEnumValue(key, enumV.type);
                 // Skips keys whose creation returned descriptor 0.
-                if (descriptor != 0)
+                if (descriptor != INVALID_DESCRIPTOR)
                 {
                     SetEnumValue(descriptor, value);
                 }
