@@ -250,7 +250,7 @@ namespace MyGame
         public MyResourceController(bool isDebug)
         {
             // Bundles are read from a folder one level above Application.dataPath.
-            _bundleDirPath = Path.Combine(Application.dataPath, "../Bundles/");
+            _bundleDirPath = Path.Combine(Application.dataPath, BUNDLE_DIR_PATH);
             _isDebug = isDebug;
         }
 
@@ -317,8 +317,7 @@ namespace MyGame
         private string CreateBundleKeyWithChrResourceKey(string rsrcKey)
         {
             int length = 0;
-            string text = rsrcKey;
-            foreach (char c in text)
+            foreach (char c in rsrcKey)
             {
                 if (c >= '0' && c <= '9')
                 {
@@ -347,19 +346,19 @@ namespace MyGame
             // of a bundle.
             if (type == ResourceType.Init && Settings.settings.isDebug)
             {
-                return InternalResourceHolder.Create(rsrcKey, System.IO.Path.Combine("Init", rsrcKey), false);
+                return InternalResourceHolder.Create(rsrcKey, System.IO.Path.Combine(RESOURCES_INIT_PATH, rsrcKey), false);
             }
-            string text = AssetBundleKeyWithResourceKey(rsrcKey, type);
-            if (text == null)
+            string bndlKey = AssetBundleKeyWithResourceKey(rsrcKey, type);
+            if (bndlKey == null)
             {
                 return null;
             }
-            AssetBundleHolder getCreateAssetBundleHolderWithKey = rsrcSply.GetCreateAssetBundleHolderWithKey(text);
-            if (getCreateAssetBundleHolderWithKey == null)
+            AssetBundleHolder bndlHldr = rsrcSply.GetCreateAssetBundleHolderWithKey(bndlKey);
+            if (bndlHldr == null)
             {
                 return null;
             }
-            return BundleResourceHolder.CreateAsync(rsrcKey, rsrcKey, getCreateAssetBundleHolderWithKey);
+            return BundleResourceHolder.CreateAsync(rsrcKey, rsrcKey, bndlHldr);
         }
 
         public ResourceHolder CreateChrResourceHolder(ResourceSupply rsrcSply, string chrKey, string patKey, string rsrcKey)
@@ -370,13 +369,13 @@ namespace MyGame
             {
                 return null;
             }
-            string assetBundleKeyWithResourceKey = AssetBundleKeyWithResourceKey(rsrcKey, ResourceType.Character);
-            AssetBundleHolder getCreateAssetBundleHolderWithKey = rsrcSply.GetCreateAssetBundleHolderWithKey(assetBundleKeyWithResourceKey);
-            if (getCreateAssetBundleHolderWithKey == null)
+            string bndlKey = AssetBundleKeyWithResourceKey(rsrcKey, ResourceType.Character);
+            AssetBundleHolder bndlHldr = rsrcSply.GetCreateAssetBundleHolderWithKey(bndlKey);
+            if (bndlHldr == null)
             {
                 return null;
             }
-            return BundleResourceHolder.CreateAsync(rsrcKey, rsrcKey, getCreateAssetBundleHolderWithKey);
+            return BundleResourceHolder.CreateAsync(rsrcKey, rsrcKey, bndlHldr);
         }
 
         /// <summary>
@@ -384,12 +383,12 @@ namespace MyGame
         /// </summary>
         public ResourceHolder CreateVoiceResourceHolder(ResourceSupply rsrcSply, string lowerSceneKey, string voiceKey)
         {
-            AssetBundleHolder getCreateAssetBundleHolderWithKey = rsrcSply.GetCreateAssetBundleHolderWithKey(lowerSceneKey);
-            if (getCreateAssetBundleHolderWithKey == null)
+            AssetBundleHolder bndlHldr = rsrcSply.GetCreateAssetBundleHolderWithKey(lowerSceneKey);
+            if (bndlHldr == null)
             {
                 return null;
             }
-            return BundleResourceHolder.CreateAsync(voiceKey, voiceKey, getCreateAssetBundleHolderWithKey);
+            return BundleResourceHolder.CreateAsync(voiceKey, voiceKey, bndlHldr);
         }
 
         private bool IsValidChr(string chrKey)
