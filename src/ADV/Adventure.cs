@@ -1099,7 +1099,7 @@ namespace ADV
             return saveInfoList;
         }
 
-        private IEnumerator Dummy(SendOrPostCallback finished) {
+        private IEnumerator StopLoadingAfterDelay(SendOrPostCallback finished) {
             yield return new WaitForSeconds(0.25f);
             _overlay.StopLoading();
             if (finished != null) {

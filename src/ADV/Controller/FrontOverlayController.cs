@@ -343,7 +343,7 @@ namespace ADV.Controller {
 					// Open以上なら
 					case DisplayPhase.Open:
 					case DisplayPhase.Active:
-					StartOpenAnimation(DisplayType.Background, SetBackgroundAlpha0);
+					StartOpenAnimation(DisplayType.Background, SetBackgroundRatio);
 					return;
 				}
 			}
@@ -370,17 +370,17 @@ namespace ADV.Controller {
 			// While the overlay is inactive a coroutine cannot run, so the background is reset to
 			// Idle and cleared at once.
 			if (this.gameObject.activeSelf) {
-				StartCloseAnimation(DisplayType.Background, SetBackgroundAlpha0, null);
+				StartCloseAnimation(DisplayType.Background, SetBackgroundRatio, null);
 			}
 			else {
 				if (this._dispPhases != null) {
 					this._dispPhases[0] = DisplayPhase.Idle;
 				}
-				SetBackgroundAlpha0(1f, true);
+				SetBackgroundRatio(1f, true);
 			}
 		}
 
-		private void SetBackgroundAlpha0(float ratio, bool isClose) {
+		private void SetBackgroundRatio(float ratio, bool isClose) {
 			// The background tops out at half alpha; closing reverses this, e.g. ratio 0.4 gives
 			// 0.2 opening and 0.3 closing.
 			float a = ratio * 0.5f;

@@ -27,10 +27,10 @@ namespace ADV.Controller {
     /// </summary>
     protected void Awake() {
       _viewList = new List<NotificationView>();
-      UnityEngine.Rect recting = (base.transform as UnityEngine.RectTransform).rect;
-      _right = recting.xMax;
-      _top = recting.yMax;
-      _width = recting.width;
+      UnityEngine.Rect rect = (base.transform as UnityEngine.RectTransform).rect;
+      _right = rect.xMax;
+      _top = rect.yMax;
+      _width = rect.width;
     }
     NotificationView ViewWithKey(string key) {
       if (key != null) {

@@ -59,11 +59,11 @@ namespace ADV.Controller {
     public void SetYPositionWithIndex(int index) {
       if (_notfCtrl == null)
         return;
-      RectTransform rfmrRectT = transform as RectTransform;
-      Vector3 corner = rfmrRectT.localPosition;
+      RectTransform rt = transform as RectTransform;
+      Vector3 corner = rt.localPosition;
       // Views stack downward from 8 below the top, one view height per index.
-      corner.y = _notfCtrl.top - 8.0f - (float)index * rfmrRectT.sizeDelta.y;
-      rfmrRectT.localPosition = corner;
+      corner.y = _notfCtrl.top - 8.0f - (float)index * rt.sizeDelta.y;
+      rt.localPosition = corner;
     }
     private void SetXPosition(float xofs) {
       Transform trnsfrm = transform;

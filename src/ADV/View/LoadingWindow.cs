@@ -124,7 +124,7 @@ namespace ADV.View
 			
 			// At 10 steps per second the dots step every 0.1s and then hold at "..." for the rest
 			// of each second.
-			var nowPeriodCount = (int)(_timeForPeriod * ARTIFICIAL_COUNT_2);
+			var nowPeriodCount = (int)(_timeForPeriod * PERIOD_STEPS_PER_SECOND);
 			var maxPeriodCount = _periods.Length;
 			
 			if (nowPeriodCount >= maxPeriodCount)
@@ -155,6 +155,6 @@ namespace ADV.View
 		
 		//* <<Constant>> *
 		
-		const float	ARTIFICIAL_COUNT_2	= 10f;
+		const float	PERIOD_STEPS_PER_SECOND	= 10f;
 	}
 }
