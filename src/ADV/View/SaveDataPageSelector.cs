@@ -75,7 +75,7 @@ namespace ADV.View
 			}
 			else
 			{
-				_quickSaveIndex = -1;
+				_quickSaveIndex = INDEX_NONE;
 			}
 
 			if (scheme.isAutoloadEnabled)
@@ -85,7 +85,7 @@ namespace ADV.View
 			}
 			else
 			{
-				_autoSaveIndex = -1;
+				_autoSaveIndex = INDEX_NONE;
 			}
 
 			_pageCount = pageCount;
@@ -286,7 +286,7 @@ namespace ADV.View
 				break;
 			
 			default:
-				newValue = (fileId >= 0 && fileId < _pageCount) ? fileId : -1;	// 異常値はセーブページ１に。
+				newValue = (fileId >= 0 && fileId < _pageCount) ? fileId : INDEX_NONE;	// 異常値はセーブページ１に。
 				break;
 			}
 			
