@@ -204,7 +204,7 @@ namespace ADV
 			{
 				if (_view == null) {
 					_view = UnityEngine.GameObject.Instantiate(((UnityEngine.Component)_tooltipViewSeed).gameObject).GetComponent<TooltipView>();
-					((UnityEngine.RectTransform)_view.transform).SetParent(this.transform, false);
+					_view.transform.SetParent(this.transform, false);
 				}
 				_view.hidden = false;
 				_view.SetText(_locl.StringWithKey(_activeTooltipKey));

@@ -129,8 +129,7 @@ namespace ADV.Data
 				Debug.LogError("rulesがnull、またはidが空");
 				return null;
 			}
-			var prefs = new ChrPrefs(rules, id);
-			return prefs;
+			return new ChrPrefs(rules, id);
 		}
 	}
 }

@@ -195,7 +195,7 @@ public class CSVSerialScriptExecuter : CSVScriptExecuter {
     }
 
     public override bool StageChange(CSVScriptRunner runner, CSVScriptCommand command) {
-        CSVScriptCommandStageChange scCmd = (CSVScriptCommandStageChange) command.stageChangeCommand;
+        CSVScriptCommandStageChange scCmd = command.stageChangeCommand;
         _adv.StartChangeNextStage(base.PrepareStage(_adv, scCmd.stageExtensionDef), scCmd.transitionLabel, command.time);
         // Waits while the stage changes; the prepared stage may be null when none was queued.
         return false;
@@ -240,7 +240,7 @@ public class CSVSerialScriptExecuter : CSVScriptExecuter {
 
     // text/mono/talk 共通処理
     private bool SetText(CSVScriptCommand command) {
-        CSVScriptCommandTextBase textBaseCmd = (CSVScriptCommandTextBase) command.textBaseCommand;
+        CSVScriptCommandTextBase textBaseCmd = command.textBaseCommand;
         ADV.Script.Script.TextType textType = textBaseCmd.textType;
         string voiceLabel = command.resourceLabel;
         string nameLabel;

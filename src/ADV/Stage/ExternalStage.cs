@@ -348,8 +348,7 @@ public class ExternalStage : Stage, IGameSystem
         var ad      = Adventure.adventure;
 
         // Shortcuts are ignored while an alert, the overlay or a stage transition is active.
-        var aler    = AlertController.isActive;
-        if (aler)
+        if (AlertController.isActive)
         {
             return;
         }

@@ -427,8 +427,7 @@ namespace ADV.Stage
 			bool executable, copyable, deletable;
 			// A negative index means no selection and disables every button.
 			if (dataIndex < 0) {
-				bool disable = false;
-				executable = copyable = deletable = disable;
+				executable = copyable = deletable = false;
 			} else {
 				SaveInfo saveInfo = _saveInfoList.SaveInfoAt (dataIndex);
 				bool isValid = saveInfo.isValid;

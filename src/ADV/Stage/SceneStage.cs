@@ -78,9 +78,8 @@ namespace ADV.Stage
 				effectBase = new GameObject ("EffectBase(" + prevObj.name + ")");
 				var rctrns = effectBase.AddComponent<RectTransform> ();
 					rctrns.anchorMax = Vector2.one;
-					RectTransform rctTrns = rctrns;
-					rctTrns.offsetMin = rctTrns.anchorMin = Vector2.zero;
-					rctTrns.offsetMax = Vector2.zero;
+					rctrns.offsetMin = rctrns.anchorMin = Vector2.zero;
+					rctrns.offsetMax = Vector2.zero;
 				rctrns.SetParent (transform, false);
 				rctrns.SetSiblingIndex (prevObj.transform.GetSiblingIndex() + 1);
 			}
@@ -160,7 +159,7 @@ namespace ADV.Stage
 				Debug.Log ("rsrcInfoがnull");
 				return;
 			}
-			Texture bgTrxtr = null;
+			Texture bgTexture = null;
 			Color color = rsrcInfo.color;
 			_backgroundSeen = seen;
 			Vector2 size;
@@ -169,7 +168,7 @@ namespace ADV.Stage
 				{
 					string imgLabel = rsrcInfo.resourceLabel;
 					if (imgLabel != null) {
-						bgTrxtr = _scnRsrc.TextureWithKey (imgLabel);
+						bgTexture = _scnRsrc.TextureWithKey (imgLabel);
 					}
 				}
 				break;
@@ -177,9 +176,9 @@ namespace ADV.Stage
 				{
 					Settings settings = Settings.settings;
 					if (settings.gamePreferencesReflectData.isDisplayMovie) {
-						bgTrxtr = SetupMovie (rsrcInfo.resourceLabel);
+						bgTexture = SetupMovie (rsrcInfo.resourceLabel);
 					} else {
-						bgTrxtr = null;
+						bgTexture = null;
 					}
 				}
 				break;
@@ -187,14 +186,14 @@ namespace ADV.Stage
 
 			_bgRsrcInfo = rsrcInfo;
 
-			_bgImage.texture = bgTrxtr;
+			_bgImage.texture = bgTexture;
 
 			// 背景のサイズをテクスチャサイズに
-			if (bgTrxtr == null) {
+			if (bgTexture == null) {
 				size = _background.transform.GetRectTransform().sizeDelta;	// なんもなかったら、背景オブジェクトのサイズ
 			} else {
-				size.x = bgTrxtr.width;
-				size.y = bgTrxtr.height;
+				size.x = bgTexture.width;
+				size.y = bgTexture.height;
 			}
 			_bgImage.transform.GetRectTransform().sizeDelta = size;
 			_bgImage.color = color;

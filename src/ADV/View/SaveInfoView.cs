@@ -109,8 +109,7 @@ namespace ADV.View
 				
 				_selected = value;
 				
-				Sprite pressedBtnSp = _pressedBtnSprite;
-				Sprite sprite = _selected ? pressedBtnSp : _normalBtnSprite;
+				Sprite sprite = _selected ? _pressedBtnSprite : _normalBtnSprite;
 				_myImage.sprite = sprite;
 			}
 		}
