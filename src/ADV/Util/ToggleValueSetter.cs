@@ -28,7 +28,7 @@ public class ToggleValueSetter : ValueSetter {
 			return false;
 		// An unparsable value leaves _negative false.
 		bool.TryParse(value, out _negative);
-		_toggle.isOn = (descriptor == 0 ? GetTargetPreferences(true).GetBoolValue(key, false) : GetTargetPreferences(true).GetBoolValue(descriptor, false)) ^ _negative;
+		_toggle.isOn = GetTargetPreferences(true).GetBoolValue(key, false) ^ _negative;
 		_toggle.onValueChanged.AddListener(SetToggleValue);
 		return true;
 	}

@@ -105,9 +105,9 @@ public class PreferenceRules : PreferencesBase {
         var type = GetTypeWithDescriptor(descriptor);
         var i = GetIndexWithDescriptor(descriptor);
 
-        // VALID_TYPE_BITS (126) accepts only type values 1 through 6, so type 0 and type 7 or higher are
-        // rejected before dataCounts[type] is read; dataCounts has 7 slots, so this range check is
-        // what keeps the index in bounds.
+        // VALID_TYPE_BITS (126) accepts only type values 1 through 6, so type 0 and type 7 or
+        // higher are rejected before dataCounts[type] is read; dataCounts has 7 slots, so this
+        // range check is what keeps the index in bounds.
         var valid = (1 << type & VALID_TYPE_BITS) != 0;
         if (valid) {
             var dataCounts = PrepareDataCounts();
