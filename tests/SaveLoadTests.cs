@@ -135,7 +135,7 @@ public class SaveLoadTests
 		Assert.Contains("Background image=room", s[1]);
 		Assert.Contains("hina01/normal image=normal", s[1]);
 		Assert.Contains("Name \"ひな\"", s[1]);
-		Assert.Contains(LINE1, s[1]);
+		Assert.Contains(LINE1 + " color=FFFF00FF", s[1]);                      // the saved line was read
 
 		// Saved on quitting after chr_delete: the character stays off the stage.
 		save = PlayerRun.NewSaveFolder();

@@ -172,9 +172,8 @@ namespace ADV.Script {
 				if( blockIndex < 0 ) { continue; }
 
 				int startIndex = _script.BlockInfoAtIndex( blockIndex ).startIndex;
-				// Marks text from the block start up to, but not including, the stored key row: a
-				// key means everything before it in its block was read.
-				--index;
+				// Marks text from the block start up to and including the stored key row: a key
+				// means that row and everything before it in its block was read.
 				for( int i = startIndex; i <= index; ++ i ) {
 					CSVScriptCommandTextBase command = _script.CommandAt( i ).textBaseCommand;
 					if( command != null ) {
