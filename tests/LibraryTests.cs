@@ -530,6 +530,42 @@ public class LibraryTests
         Assert.False(DirectFileResourceHolder.TryGetResourceTypeFromPath("a", out type));
     }
 
+    /// <summary>Prepares the one holder it is given, as the game's preparer does from its bundles.</summary>
+    class OneHolderPreparer : IResourcePreparer
+    {
+        public ResourceHolder holder;
+        public string AssetBundleKeyWithResourceKey(string rsrcKey, ResourceType type) { return null; }
+        public AssetBundleHolder CreateAssetBundleHolder(string bndlKey) { return null; }
+        public ResourceHolder CreateResourceHolder(ResourceSupply rsrcSply, string rsrcKey, ResourceType type) { return holder; }
+        public ResourceHolder CreateChrResourceHolder(ResourceSupply rsrcSply, string chrKey, string patKey, string rsrcKey) { return null; }
+        public ResourceHolder CreateVoiceResourceHolder(ResourceSupply rsrcSply, string lowerSceneKey, string voiceKey) { return null; }
+    }
+
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    static void HoldAndDrop(SystemResources system, ResourceHolder holder)
+    {
+        new ResourceHandle(holder);
+        SceneResources.Create(system).ResourceHolderWithKey("scenes");
+    }
+
+    // A handle and scene resources that are dropped and collected release their holders on the main thread, in
+    // the next frame, and not on the collector's thread.
+    [Fact]
+    public void DroppedHandlesAndSceneResourcesReleaseInTheNextFrame()
+    {
+        Frames(1);
+        var holder = DirectFileResourceHolder.Create("scenes", Path.Combine(Assets, "Bundles/init/sceneData.json"), DirectFileResourceHolder.ResourceType.Text, false);
+        var system = SystemResources.Create(new OneHolderPreparer { holder = holder });
+        system.GetCreateResourceHolderWithKey("scenes", ResourceType.Init);
+        HoldAndDrop(system, holder);
+        Assert.Equal(3, holder.refCount);
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        Assert.Equal(3, holder.refCount);
+        Frames(1);
+        Assert.Equal(1, holder.refCount);                          // the system's own count
+    }
+
     // S30: an alert view shows as many buttons as it has spacings for, and says so.
     [Fact]
     public void AlertViewTakesAsManyButtonsAsItHasSpacingsFor()

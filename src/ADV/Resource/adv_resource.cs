@@ -766,6 +766,11 @@ namespace ADV.Resource
 		/// リソースを参照しているResourceHolder
 		/// </summary>
 		private ResourceHolder _holder;
+		/// <summary>
+		/// The context of the thread that made the handle (the main thread), where the finalizer
+		/// hands its release.
+		/// </summary>
+		private System.Threading.SynchronizationContext _syncCtxt = System.Threading.SynchronizationContext.Current;
 
 		/// <summary>
 		/// コンストラクタ
@@ -781,15 +786,16 @@ namespace ADV.Resource
 		}
 
 		/// <summary>
-		/// The finalizer releases the holder on the collector's thread, so the release can happen
-		/// at any later time after the handle is dropped.
+		/// The finalizer posts the holder's release to the main thread, where it runs in a frame
+		/// after the handle is dropped and collected.
 		/// </summary>
 		~ResourceHandle()
 		{
-			if(_holder != null)
+			var holder = _holder;
+			if(holder != null)
 			{
-				_holder.Release();
 				_holder = null;
+				_syncCtxt.Post((__) => holder.Release(), null);
 			}
 		}
 
@@ -1171,20 +1177,22 @@ namespace ADV.Resource
 		private Dictionary<string, AssetBundleHolder> _bndlHldrDict;
 		private Dictionary<string, ResourceHolder> _rsrcHldrDict;
 		private bool				_isLoading;
+		private System.Threading.SynchronizationContext _syncCtxt;
 
 		private SceneResources(SystemResources sysRsrc)
 		{
 			_sysRsrc = sysRsrc;
+			_syncCtxt = System.Threading.SynchronizationContext.Current;
 			_bndlHldrDict = new Dictionary<string, AssetBundleHolder>(16);
 			_rsrcHldrDict = new Dictionary<string, ResourceHolder>(16);
 		}
 		/// <summary>
-		/// The finalizer releases the holders on the collector's thread, at an unknown time after
-		/// the scene is dropped.
+		/// The finalizer posts the release of the holders to the main thread, where it runs in a
+		/// frame after the scene is dropped and collected.
 		/// </summary>
 		~SceneResources()
 		{
-			ReleaseAllResourceHolders();
+			_syncCtxt.Post((__) => ReleaseAllResourceHolders(), null);
 		}
 
 		public SystemResources systemResources { get { return _sysRsrc; } }
